@@ -7,7 +7,7 @@ namespace CALROREX.Database.MySQL {
     using CALROREX.Database.MySQL;
 
 using CALROREX.Standard.CALROREXDateTime;
-using static CALROREX.Database.DBDefs;
+using CALROREX.Database.DBDefs;
     using System.Data;
     ///<summary>Klasse die sämtliche Funktionen für das Lesen/Schreiben und Ändern von Records/Feldern enthält.
     ///</summary> 

@@ -23,7 +23,7 @@ public class CMySQLDatabase : CMyDatabase
 	protected CMyINITable		m_GlobalIniTable			= null;
 
 	protected bool				m_bIsInitialized			= false;
-	protected eDatabaseTypes	m_eDatabaseType				= eDatabaseTypes.None;
+	protected eDatabaseTypes	m_eDatabaseType				= eDatabaseTypes.UNKNOWN_DATABASE;
 	protected eEngineTypes		m_eEngineType				= eEngineTypes.MyISAM;
 
 
