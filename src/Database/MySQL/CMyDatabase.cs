@@ -961,7 +961,7 @@ namespace CALROREX.Database.MySQL
             char ch = (char)iChar;
 
             // Keine gültiger Klassen-Code
-            if (eClass >= eCharacterClass.N)
+            if (eClass >= eCharacterClass.ClassCount)
                 return false;
 
             if (!this.IsOpen)
@@ -1922,7 +1922,9 @@ namespace CALROREX.Database.MySQL
                     }
 
                     // The target connection is made before its database is created; CREATE
-                    // DATABASE needs a live connection.
+                    // DATABASE needs a live connection. Open with "" clears the target's name, so
+                    // it is kept here.
+                    string targetName = targetDB.DatabaseName;
                     if (!targetDB.Open(false, "") && !targetDB.Connected)
                         throw new CMySQLException(CMySQLException.eError.ValueInvalid, "targetDatabase.Open() || targetDatabase.Connected",
                             "Die Ziel-Datenbank muss geöffnet oder connected sein");
@@ -1932,12 +1934,12 @@ namespace CALROREX.Database.MySQL
                     string tableName = "";
                     string strSql = "";
 
-                    strSql = string.Format("CREATE DATABASE `{0}`", targetDB.DatabaseName);
+                    strSql = string.Format("CREATE DATABASE `{0}`", targetName);
                     targetDB.ExecuteQuery(strSql);
 
                     // Reopening with the new name makes the unqualified statements below run in
                     // the target database.
-                    if (!targetDB.Open(false, targetDB.DatabaseName))
+                    if (!targetDB.Open(false, targetName))
                         throw new CMySQLException(CMySQLException.eError.ValueInvalid, "targetDatabase.Open()",
                             "Die Ziel-Datenbank muss geöffnet sein");
 
@@ -2381,8 +2383,8 @@ namespace CALROREX.Database.MySQL
             long l1 = 0;
             long l2 = 0;
             // Servers below 4.0 use the older variable names record_buffer and record_rnd_buffer.
-            // Version strings are compared as text.
-            if (ver.CompareTo("4.0") < 0)
+            // The major version is compared as a number, so "10.11" is not taken for below 4.0.
+            if (CBasicFunc.StrToInt32(ver) < 4)
             {
                 l1 = GetVariableValueInt64("key_buffer_size") + GetVariableValueInt64("net_buffer_length");
                 l2 = GetVariableValueInt64("myisam_sort_buffer_size") + GetVariableValueInt64("record_buffer") + GetVariableValueInt64("join_buffer_size") + GetVariableValueInt64("record_rnd_buffer");
@@ -2405,7 +2407,9 @@ namespace CALROREX.Database.MySQL
             long l6 = GetStatusValueInt64("Questions");
             long l7 = GetStatusValueInt64("Slow_queries");
             long l8 = GetStatusValueInt64("Open_tables");
-            long l9 = GetStatusValueInt64("Flush_commands");
+            // Com_flush counts the FLUSH statements on MySQL and MariaDB alike; MariaDB has no
+            // Flush_commands.
+            long l9 = GetStatusValueInt64("Com_flush");
 
             // Hier wird die Zeit in Sekunden verwendet
             double rl3 = (double)l6 / ts.TotalSeconds;
