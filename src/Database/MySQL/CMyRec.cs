@@ -135,7 +135,7 @@ using CALROREX.Database.DBDefs;
             m_sQueryInfo	= this.db.QueryInfo;
             
             if(m_nAffectedRows >= 0) {
-                if((m_nAffectedRows == 0 && bLargeResult == false) || MoveFirst() == false) m_nAffectedRows = 0;
+                if(bLargeResult == false && (m_nAffectedRows == 0 || MoveFirst() == false)) m_nAffectedRows = 0;
 
                 return m_nAffectedRows;
             }
