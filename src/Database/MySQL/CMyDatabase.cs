@@ -268,7 +268,7 @@ namespace CALROREX.Database.MySQL
 
             using (CMyRec rs = new CMyRec(this))
             {
-                string sql = string.Format("SHOW TABLES");
+                string sql = string.Format("SHOW TABLES FROM `{0}`", DatabaseName);
 
                 // A database without tables counts as intact.
                 if (rs.Select(sql) <= 0)
