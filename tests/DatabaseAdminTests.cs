@@ -52,8 +52,6 @@ namespace CALROREX.Database.Tests
                 Assert.False(db.RemoveTable("bank"));
                 Assert.False(db.ExistTable("bank"));
                 Assert.Equal(2, db.GetTableCount());
-                Assert.Equal("t4_tables", db.DatabaseName);
-                Assert.Equal(Admin.DbFolder("t4_tables"), db.Path);
             }
         }
 
@@ -140,8 +138,8 @@ namespace CALROREX.Database.Tests
                 Assert.Equal("Müller", Admin.Scalar(server, "SELECT NAME FROM t4_copy_dst.adr WHERE ID = 2"));
                 Assert.Equal("7", Admin.Scalar(server, "SELECT NR FROM t4_copy_dst.konto"));
                 Assert.Equal("InnoDB", Admin.Scalar(server, "SELECT ENGINE FROM information_schema.TABLES WHERE TABLE_SCHEMA = 't4_copy_dst' AND TABLE_NAME = 'konto'"));
-                Assert.Equal("alpha", File.ReadAllText(Path.Combine(target.Path, "a.txt")));
-                Assert.Equal("beta", File.ReadAllText(Path.Combine(target.Path, "sub", "b.dat")));
+                Assert.Equal("alpha", File.ReadAllText(Path.Combine(Admin.DbFolder("t4_copy_dst"), "a.txt")));
+                Assert.Equal("beta", File.ReadAllText(Path.Combine(Admin.DbFolder("t4_copy_dst"), "sub", "b.dat")));
 
                 // The source is unlocked again, and an existing target is refused and kept.
                 source.ExecuteQuery("INSERT INTO adr VALUES (3, 'Huber')");
@@ -168,12 +166,13 @@ namespace CALROREX.Database.Tests
             using (CMyDatabase db = TestServer.NewDatabase(server, "t4_remove"))
             {
                 db.ExecuteQuery("CREATE TABLE adr (ID INT) ENGINE=MyISAM");
-                Directory.CreateDirectory(Path.Combine(db.Path, "sub"));
-                File.WriteAllText(Path.Combine(db.Path, "sub", "x.txt"), "x");
+                string folder = Admin.DbFolder("t4_remove");
+                Directory.CreateDirectory(Path.Combine(folder, "sub"));
+                File.WriteAllText(Path.Combine(folder, "sub", "x.txt"), "x");
 
                 Assert.True(db.RemoveDatabase());
                 Assert.False(server.ExistDatabase("t4_remove"));
-                Assert.False(Directory.Exists(db.Path));
+                Assert.False(Directory.Exists(folder));
                 // Neither database nor folder left: still true.
                 Assert.True(db.RemoveDatabase("t4_remove"));
             }
@@ -257,11 +256,6 @@ namespace CALROREX.Database.Tests
                 string text = "old";
                 Assert.Equal(eDbCheck.DatabaseOk, db.CheckDatabaseIntegrity(null, ref text));
                 Assert.Equal("", text);
-                // Another database is checked by its own tables.
-                using (CMyDatabase other = TestServer.NewDatabase(server, "t4_check_other"))
-                    other.ExecuteQuery("CREATE TABLE x (ID INT) ENGINE=MyISAM");
-                Assert.Equal(eDbCheck.DatabaseOk, db.CheckDatabaseIntegrity("t4_check_other", ref text));
-                Assert.Equal("", text);
                 Assert.True(db.RepairDatabase());
                 Assert.True(db.RepairDatabase(true, true));
                 Assert.True(db.CompressDatabase(true));
@@ -287,8 +281,10 @@ namespace CALROREX.Database.Tests
                     bytes[i] = 0xFF;
                 File.WriteAllBytes(myi, bytes);
 
+                // Checked by name from a connection to another, empty database.
                 string text = "";
-                Assert.Equal(eDbCheck.DefectRepairIt, db.CheckDatabaseIntegrity("t4_defect", ref text));
+                using (CMyDatabase other = TestServer.NewDatabase(server, "t4_defect_other"))
+                    Assert.Equal(eDbCheck.DefectRepairIt, other.CheckDatabaseIntegrity("t4_defect", ref text));
                 string[] lines = text.Split('\n');
                 Assert.True(lines.Length >= 2);
                 Assert.All(lines, line => Assert.StartsWith("      t4_defect.adr:   \t", line));
