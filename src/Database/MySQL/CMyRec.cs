@@ -168,11 +168,15 @@ using CALROREX.Database.DBDefs;
                 switch(type) {
                     case eSQLType.String:
                     case eSQLType.Memo:
+                    case eSQLType.Date:
+                    case eSQLType.Time:
                     case eSQLType.DateTime:
                     case eSQLType.Blob:
                         if(FieldValue.Length == 0) FieldSrc = "''";
-                        else if(type == eSQLType.DateTime) {
-                            if(IsPlainLiteral(FieldValue)) FieldSrc = FieldValue;
+                        else if(type == eSQLType.DateTime || type == eSQLType.Date || type == eSQLType.Time) {
+                            CDateTime date;
+                            if(CDateTime.TryParse(FieldValue.Trim('\''), out date)) FieldSrc = date.ToString(date.HasTime ? (date.HasDate ? eDateFormats.MYSQL_DATETIME : eDateFormats.MYSQL_TIME) : eDateFormats.MYSQL_DATE);
+                            else if(IsPlainLiteral(FieldValue)) FieldSrc = FieldValue;
                             else FieldSrc = "'" + MyDB.MakeEscapeString(FieldValue) + "'";
                         }
                         else {
