@@ -977,6 +977,7 @@ using CALROREX.Database.DBDefs;
                 CMyField	field = table.GetField(sFieldName);
                 if(field != null && !field.AutoNumber && !field.PrimaryKey && sFieldName != "ERF_TIME" && sFieldName != "ERFASST" && sFieldName != "MUT_TIME" && sFieldName != "MUTATOR" && sFieldName != "REV_COUNT") {
                     if(source.IsFieldNull(i)) this.SetFieldNull(sFieldName);
+                    else if(field.Type == eSQLType.Blob) this.SetFieldBlob(sFieldName, source.GetFieldBlob(i));
                     else this.SetFieldValue(sFieldName, source.GetFieldValue(i), field.Type);
                 }
             }
