@@ -2619,9 +2619,11 @@ namespace CALROREX.Database.MySQL
 
             private void Dispose(bool disposing)
             {
-                // Only a transaction in BeginCalled or LockCalled state triggers a rollback. m_db
-                // is cleared afterwards, so a second Dispose does nothing.
-                if (m_db != null && this.Started)
+                // A transaction in BeginCalled state is rolled back, tables in LockCalled state are
+                // unlocked. m_db is cleared afterwards, so a second Dispose does nothing.
+                if (m_db != null && m_eState == eTransState.LockCalled)
+                    UnlockTables();
+                else if (m_db != null && this.Started)
                     Rollback();
 
                 m_db = null;
