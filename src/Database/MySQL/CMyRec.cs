@@ -135,7 +135,7 @@ using CALROREX.Database.DBDefs;
             m_sQueryInfo	= this.db.QueryInfo;
             
             if(m_nAffectedRows >= 0) {
-                if(bLargeResult == false && (m_nAffectedRows == 0 || MoveFirst() == false)) m_nAffectedRows = 0;
+                if((m_nAffectedRows == 0 && bLargeResult == false) || MoveFirst() == false) m_nAffectedRows = 0;
 
                 return m_nAffectedRows;
             }
@@ -1064,13 +1064,15 @@ using CALROREX.Database.DBDefs;
         /// <summary>Erster Record in Resultat-Set.</summary>
         /// <returns>Liefert true, falls das Resultat-Set <b>nicht leer ist.</b> ansonsten false</returns>
         public Boolean MoveFirst() {
+            long CurRow = this.m_CurRowIndex;
             this.m_CurRowIndex = -1;
             this.ClearFieldCache();
 
             if(!this.HasResult) throw new CMySQLException(CMySQLException.eError.MemberNotValid, "this.HasResult", "Kein Resultat vorhaben? Kein SELECT aufgerufen?");
 
             if(this.m_db_use != null) {
-                if(this.m_result.FetchRow() == true) {
+                // A large result cannot go back; standing on its first row, it stays there.
+                if(CurRow == 0 || this.m_result.FetchRow() == true) {
                     this.m_CurRowIndex = 0;
                     return true;
                 }
