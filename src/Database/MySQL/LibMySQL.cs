@@ -222,11 +222,20 @@ namespace CALROREX.Database.MySQL
         static extern UIntPtr mysql_real_escape_string_(IntPtr mysql, byte[] to, byte[] from, UIntPtr length);
 
         /// <summary>
+        /// libmariadb sets its default character set here (mysql_init calls it too), so
+        /// mysql_escape_string needs it before any connection exists; later calls do nothing.
+        /// </summary>
+        [DllImport(DLL)]
+        static extern int mysql_server_init(int argc, IntPtr argv, IntPtr groups);
+
+        /// <summary>
         /// Escapes from into a 2n+1 byte buffer and fills the caller's builder with the result.
         /// </summary>
         static void Escape(IntPtr mysql, StringBuilder to, byte[] from, bool bOneToOne)
         {
             byte[] buf = new byte[2 * from.Length + 1];
+            if (mysql == IntPtr.Zero)
+                mysql_server_init(0, IntPtr.Zero, IntPtr.Zero);
             UIntPtr n = (mysql == IntPtr.Zero)
                 ? mysql_escape_string_(buf, from, (UIntPtr)(uint)from.Length)
                 : mysql_real_escape_string_(mysql, buf, from, (UIntPtr)(uint)from.Length);
