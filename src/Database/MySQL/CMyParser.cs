@@ -161,9 +161,9 @@ namespace CALROREX.Database.MySQL
             for( int i = 0; i < words.Count; i++ )
             {
                 last_word = words[i];
-                // A keyword counts as an operator only when another word follows it. A trailing
-                // keyword is searched for as text.
-                if (IsKeyWord(last_word, i, words.Count - 1) && words.Count > i + 1)
+                // IsKeyWord leaves a trailing operator to be searched for as text, while EMPTY
+                // counts wherever it stands.
+                if (IsKeyWord(last_word, i, words.Count - 1))
                 {
                     last_word = last_word.ToUpper();
                     if (!string.IsNullOrEmpty(result))
