@@ -297,7 +297,7 @@ namespace CALROREX.Database.MySQL
                             else if (last_word[0] == '^')
                             {
                                 last_word = last_word.Remove(0, 1);
-                                result += "(### LIKE '" + MyDB.CheckMySQLString(last_word, true) + "')";
+                                result += "(### LIKE '" + MyDB.CheckMySQLString(last_word, false) + "')";
                             }
                             else if (last_word[0] == '~')
                             {
