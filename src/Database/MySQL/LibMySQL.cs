@@ -234,11 +234,14 @@ namespace CALROREX.Database.MySQL
         static void Escape(IntPtr mysql, StringBuilder to, byte[] from, bool bOneToOne)
         {
             byte[] buf = new byte[2 * from.Length + 1];
+            UIntPtr n;
             if (mysql == IntPtr.Zero)
+            {
                 mysql_server_init(0, IntPtr.Zero, IntPtr.Zero);
-            UIntPtr n = (mysql == IntPtr.Zero)
-                ? mysql_escape_string_(buf, from, (UIntPtr)(uint)from.Length)
-                : mysql_real_escape_string_(mysql, buf, from, (UIntPtr)(uint)from.Length);
+                n = mysql_escape_string_(buf, from, (UIntPtr)(uint)from.Length);
+            }
+            else
+                n = mysql_real_escape_string_(mysql, buf, from, (UIntPtr)(uint)from.Length);
             to.Length = 0;
             to.Append(FromBytes(buf, (int)n.ToUInt32(), bOneToOne));
         }
