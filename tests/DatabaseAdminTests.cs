@@ -144,7 +144,7 @@ namespace CALROREX.Database.Tests
                 // The source is unlocked again, and an existing target is refused and kept.
                 source.ExecuteQuery("INSERT INTO adr VALUES (3, 'Huber')");
                 using (CMyDatabase again = new CMyDatabase(server, "t4_copy_dst"))
-                    Assert.Throws<CMySQLException>(() => source.CopyDatabase(again, null));
+                    Assert.Contains("darf noch nicht existieren", Assert.Throws<CMySQLException>(() => source.CopyDatabase(again, null)).Message);
                 Assert.True(server.ExistDatabase("t4_copy_dst"));
                 Assert.Equal("2", Admin.Scalar(server, "SELECT COUNT(*) FROM t4_copy_dst.adr"));
 

@@ -84,6 +84,9 @@ namespace CALROREX.Database.Tests
                 Assert.Equal(1, rs.FindRow("NAME", "%ler", 0));
                 Assert.Equal(2, rs.FindRow("NAME", "*ub%", 0));
                 Assert.Equal(-1, rs.FindRow("NAME", "Meier", 1));
+                // Backwards from row 2 the search ends at row 0.
+                Assert.Equal(0, rs.FindRow("NAME", "Meier", 2, false, null));
+                Assert.Equal(-1, rs.FindRow("NAME", "Nagel", 2, false, null));
                 Assert.Throws<CMySQLException>(() => rs.FindRow("NOPE", "x", 0));
             }
         }
@@ -416,7 +419,8 @@ namespace CALROREX.Database.Tests
                 Assert.Equal(41, rs.GetMaxValue("SELECT AGE FROM people WHERE ID = 1"));
 
                 rs.AppendStart();
-                Assert.Throws<CMySQLException>(() => rs.SetFieldInt32("NOPE", 1));
+                Assert.StartsWith("ParameterInvalid", Assert.Throws<CMySQLException>(() => rs.SetFieldInt32("NOPE", 1)).Message);
+                Assert.StartsWith("ParameterInvalid", Assert.Throws<CMySQLException>(() => rs.SetFieldText("NOPE", "x")).Message);
                 Assert.Throws<CMySQLException>(() => rs.AppendEnd());
 
                 // A failed insert throws, ends the append and leaves the table as it was.
@@ -472,6 +476,10 @@ namespace CALROREX.Database.Tests
                 db.TransactionCommit();
                 Assert.Equal(1, seen.CountSQL("NAME = 'bleibt'"));
                 Assert.Throws<CMySQLException>(() => db.TransactionRollback());
+                Assert.StartsWith("MemberNotValid", Assert.Throws<CMySQLException>(() => db.TransactionCommit()).Message);
+                db.TransactionBegin(true);
+                db.TransactionCommit();
+                Assert.False(db.TransactionActive);
 
                 // CTrans on an InnoDB record set is a transaction; disposing it unfinished rolls back.
                 using (CMyDatabase.CTrans trans = new CMyDatabase.CTrans(rs, true))

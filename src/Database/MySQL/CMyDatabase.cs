@@ -1361,9 +1361,9 @@ namespace CALROREX.Database.MySQL
 
         public void TransactionCommit()
         {
-            // A dummy transaction skips the active check. m_Transaction is cleared in finally even
+            // A dummy transaction is active as well. m_Transaction is cleared in finally even
             // when Commit throws.
-            if (m_Transaction.TransactionType != CTrans.eTransType.NothingTodo && !this.TransactionActive)
+            if (!this.TransactionActive)
                 throw new CMySQLException(CMySQLException.eError.MemberNotValid, "!this.TransactionActive", "Es gibt keine aktive Transaktion.");
 
             try
@@ -1899,7 +1899,7 @@ namespace CALROREX.Database.MySQL
             // The target name must not exist yet; an existing database throws here.
             if (targetDB.ExistDatabase())
                 throw new CMySQLException(CMySQLException.eError.ValueInvalid, "targetDatabase",
-                    "Die Zieldatenbank muss existieren");
+                    "Die Zieldatenbank darf noch nicht existieren");
 
             // es müssen Tabellenmamen in dieser Database geben, sonst ist auch was falsch...
             string tablenames = sourceDB.GetTables();

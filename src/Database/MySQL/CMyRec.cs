@@ -1151,7 +1151,7 @@ using CALROREX.Database.DBDefs;
             if(CompareFunc == null) CompareFunc = this.FindRowCompareText;
 
             long	RecNr = StartRow;
-            while(RecNr < this.RecordCount) {
+            while(RecNr >= 0 && RecNr < this.RecordCount) {
                 this.MoveTo(RecNr);
                 String FieldData = this.GetFieldValue(ColumnIndex); 
                 if(CompareFunc(FieldData, SearchText)) return RecNr;
@@ -1355,7 +1355,6 @@ using CALROREX.Database.DBDefs;
         }
 
         public Boolean SetFieldText(String FieldName, String Value) {
-            int	fieldSize = this.GetTableFieldSize(FieldName);
             return SetFieldValue(FieldName, Value, eSQLType.String);
         }
 
