@@ -78,8 +78,7 @@ namespace CALROREX.Database.Tests
                 return base.ConvertDatabaseVersion(fromVersion);
 
             Assert.True(CreateTable("t5a_items", false, fromVersion + 1));
-            ExecuteQuery("UPDATE t5a_inf SET VERSION_STRUCT = " + (fromVersion + 1));
-            m_nCurrentVersion = fromVersion + 1;
+            Assert.True(SetDatabaseVersion(INFTableName, fromVersion + 1));
             Steps++;
             return true;
         }
@@ -300,7 +299,9 @@ namespace CALROREX.Database.Tests
                 using (AppDbT5 conv = new AppDbT5(server, "t5_conv", 2) { Convert = true })
                 {
                     Assert.True(((CMyDatabase)conv).Open());
+                    conv.ExecuteQuery("UPDATE t5a_inf SET MANDANT = 'M1'");
                     Assert.True(conv.UpdateDatabaseVersion());
+                    Assert.Equal("M1", AppDb.Query(conv, "SELECT GROUP_CONCAT(MANDANT) FROM t5a_inf"));
                     Assert.Equal(1, conv.Steps);
                     Assert.Equal(2, conv.GetCurrentVersion());
                     Assert.False(conv.NeedToConvertDatabase());

@@ -619,7 +619,7 @@ public class CMySQLDatabase : CMyDatabase
   /// int.MaxValue stands for the target version. A transaction is only begun, committed or rolled
   /// back here when none was active before.
   /// </summary>
-  bool SetDatabaseVersion(string TableName, int Version)
+  protected bool SetDatabaseVersion(string TableName, int Version)
 	{
     bool bStart = false;
     bool bSuccess = false;
