@@ -130,6 +130,10 @@ namespace CALROREX.Database.Tests
                 CMyParser exact = new CMyParser(false);
                 Assert.Equal("2", SearchTable.Ids(db, exact.Parse("meierhof", "NAME")));
                 Assert.Equal("1,2,3", SearchTable.Ids(db, exact.Parse("Meier*", "NAME")));
+                // = compares the text itself: _ is no joker there, and a backslash is escaped once.
+                Assert.Equal("8", SearchTable.Ids(db, exact.Parse("Mei_er", "NAME")));
+                db.ExecuteQuery("INSERT INTO t (ID, NAME) VALUES (9, 'a\\\\b')");
+                Assert.Equal("9", SearchTable.Ids(db, exact.Parse("a\\b", "NAME")));
             }
         }
 
@@ -156,6 +160,7 @@ namespace CALROREX.Database.Tests
                 string fields = new CMyParser().Parse("Bern", "NAME, ORT");
                 Assert.Equal("((NAME REGEXP '[[:<:]]Bern[[:>:]]') OR (ORT REGEXP '[[:<:]]Bern[[:>:]]'))", fields);
                 Assert.Equal("1,3,5,8", SearchTable.Ids(db, fields));
+                Assert.Equal("(### REGEXP '[[:<:]]meier[[:>:]]')", new CMyParser().Parse("meier", ""));
 
                 // CreateWhereClause: text before the first comma for the first fields, after it for the second.
                 CMyParser c = new CMyParser();
@@ -203,6 +208,8 @@ namespace CALROREX.Database.Tests
                 string from_to = p.Parse("01.02.2020 - 10.02.2020", "D", eSQLType.Date);
                 Assert.Equal("(DATE(D) BETWEEN '2020-02-01' AND '2020-02-10')", from_to);
                 Assert.Equal("1,2", SearchTable.Ids(db, from_to));
+                Assert.Equal("1,2", SearchTable.Ids(db, p.Parse("01.02.2020-10.02.2020", "D", eSQLType.Date)));
+                Assert.Equal("2,3", SearchTable.Ids(db, p.Parse("10.02.2020-11.02.2020", "DT", eSQLType.DateTime)));
                 Assert.False(p.BeginMode);
                 Assert.Equal("(TIME(DT) = '12:30:00')", p.Parse("12:30", "DT", eSQLType.DateTime));
                 Assert.Equal("1,3", SearchTable.Ids(db, p.Parse("12:30", "DT", eSQLType.DateTime)));

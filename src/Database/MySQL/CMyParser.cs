@@ -68,7 +68,7 @@ namespace CALROREX.Database.MySQL
 
             // A field list wrapped in double quotes is used as one field name, so commas inside it
             // are not split.
-            if( FieldNames[0] == '"' &&
+            if( !string.IsNullOrEmpty(FieldNames) && FieldNames[0] == '"' &&
                 FieldNames[FieldNames.Length-1] == '"')
             {
                 FieldNames = FieldNames.Substring(1, FieldNames.Length - 2);
@@ -270,7 +270,22 @@ namespace CALROREX.Database.MySQL
                         {
                             // oneDate[, ...]
                             // fromDate-toDate[, ...]
-                            result += GetDateField(last_word, FType);
+                            if (result.IndexOf("#3#") != -1)
+                            {
+                                // "from-to" typed without spaces came as BETWEEN, from, to: the
+                                // bounds fill the template, and the first decides DATE() or TIME().
+                                string date = GetDateString(last_word, ref FType);
+                                result = result.Replace("#1#", FType == eSQLType.Date ? "DATE(###)" : (FType == eSQLType.Time ? "TIME(###)" : "###"));
+                                if (result.IndexOf("#2#") != -1)
+                                    result = result.Replace("#2#", date);
+                                else
+                                {
+                                    result = result.Replace("#3#", date);
+                                    bBetween = false;
+                                }
+                            }
+                            else
+                                result += GetDateField(last_word, FType);
                             break;
                         }
                     case eSQLType.String:
@@ -309,7 +324,7 @@ namespace CALROREX.Database.MySQL
                                 result += MakeRegExpString(last_word);
                             }
                             else
-                                result += "(### = '" + MyDB.CheckMySQLString(last_word, true) + "')";
+                                result += "(### = '" + MyDB.CheckMySQLString(last_word, false) + "')";
                             break;
                         }
 
