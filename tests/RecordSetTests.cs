@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using CALROREX.Database.DBDefs;
 using CALROREX.Database.MySQL;
 using CALROREX.Standard.CALROREXDateTime;
@@ -18,6 +20,15 @@ namespace CALROREX.Database.Tests
             foreach (string s in sql)
                 db.ExecuteQuery(s);
             return db;
+        }
+
+        /// <summary>Runs the action under a culture that writes numbers with a decimal comma.</summary>
+        public static void InGerman(Action action)
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try { action(); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
         }
 
         public const string People =
@@ -120,6 +131,9 @@ namespace CALROREX.Database.Tests
                 Assert.Equal("Grüße\nZeile", rs.GetFieldText(rs.GetFieldNameIndex("TX")));
                 Assert.True(rs.IsFieldEmpty("E"));
                 Assert.False(rs.IsFieldNull("E"));
+                // By index, a number or a date reads as its text.
+                Assert.Equal("2000000000", rs.GetFieldText(rs.GetFieldNameIndex("I")));
+                Assert.False(rs.IsFieldEmpty("DT"));
 
                 // Field metadata of the result and of the table.
                 Assert.Equal(eSQLType.DateTime, rs.GetFieldType("TS"));
@@ -308,6 +322,18 @@ namespace CALROREX.Database.Tests
                 Assert.Equal(1, rs.Select());
                 Assert.Equal("01.02.2025 08:09:10", rs.GetFieldValue("TS"));
                 Assert.Equal("04.03.2025", rs.GetFieldValue("DT"));
+
+                // Numbers go into the SQL with a decimal point under any culture.
+                RecordSetDb.InGerman(() =>
+                {
+                    rs.ModifyStart();
+                    rs.SetFieldDouble("D", 0.5);
+                    rs.SetFieldDecimal("C", 2.75m);
+                    rs.ModifyEnd();
+                });
+                Assert.Equal(1, rs.Select());
+                Assert.Equal(0.5, rs.GetFieldDouble("D"));
+                Assert.Equal(2.75m, rs.GetFieldDecimal("C"));
             }
         }
 
@@ -372,7 +398,7 @@ namespace CALROREX.Database.Tests
             {
                 Assert.Equal(1, src.Select());
                 dst.AppendStart();
-                dst.CopyRecord(src);
+                RecordSetDb.InGerman(() => dst.CopyRecord(src));
                 dst.AppendEnd();
 
                 dst.SelectLastInsertedRecord();

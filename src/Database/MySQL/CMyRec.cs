@@ -9,6 +9,7 @@ namespace CALROREX.Database.MySQL {
 using CALROREX.Standard.CALROREXDateTime;
 using CALROREX.Database.DBDefs;
     using System.Data;
+    using System.Globalization;
     ///<summary>Klasse die sämtliche Funktionen für das Lesen/Schreiben und Ändern von Records/Feldern enthält.
     ///</summary> 
     ///<remarks>Die Klasse enhält Funktionen zum Executieren von SQL. Die Ergebnisse/Daten der SQL-Statements werden zurückgegeben. 
@@ -109,7 +110,7 @@ using CALROREX.Database.DBDefs;
 
             if(String.IsNullOrEmpty(this.TableName)) throw new CMySQLException(CMySQLException.eError.MemberNotValid, "this.TableName", "Der Tabellen-Name darf nicht leer sein");
 
-            sql = String.Format("SELECT `{0}`.* FROM {0} \r\n {1}", this.TableName, sql);
+            sql = String.Format("SELECT `{0}`.* FROM `{0}` \r\n {1}", this.TableName, sql);
 
             return sql;
         }
@@ -123,7 +124,7 @@ using CALROREX.Database.DBDefs;
             
             if(bLargeResult == true) {
                 this.m_db_use = new CMyDatabase(this.m_db.Server, this.m_db.DatabaseName);
-                if(this.m_db_use.Open() == false) throw new CMySQLException(CMySQLException.eError.MemberNotValid, "m_db.Open()", "Die Datenbank muss geöffnet sein");
+                if(this.m_db_use.Open() == false) { this.m_db_use.Dispose(); this.m_db_use = null; throw new CMySQLException(CMySQLException.eError.MemberNotValid, "m_db.Open()", "Die Datenbank muss geöffnet sein"); }
             }
             
             m_result = new mysql_result(this.db.Connection);
@@ -1378,19 +1379,19 @@ using CALROREX.Database.DBDefs;
         }
 
         public Boolean SetFieldDouble(String FieldName, Double Value) {
-            return SetFieldValue(FieldName, Value.ToString("0.00######"), eSQLType.Double);
+            return SetFieldValue(FieldName, Value.ToString("0.00######", CultureInfo.InvariantCulture), eSQLType.Double);
         }
 
         public Boolean SetFieldDecimal(String FieldName, Decimal Value) {
-            return SetFieldValue(FieldName, Value.ToString("0.00########"), eSQLType.Currency);
+            return SetFieldValue(FieldName, Value.ToString("0.00########", CultureInfo.InvariantCulture), eSQLType.Currency);
         }
 
         public Boolean SetFieldUInt32(String FieldName, UInt32 Value) {
-            return SetFieldInt32(FieldName, (int)Value);
+            return SetFieldInt64(FieldName, Value);
         }
 
         public Boolean SetFieldUInt16(String FieldName, UInt16 Value) {
-            return SetFieldInt16(FieldName, (short)Value);
+            return SetFieldInt32(FieldName, Value);
         }
         
         public Boolean SetFieldByte(String FieldName, Byte Value) {
@@ -1501,7 +1502,7 @@ using CALROREX.Database.DBDefs;
 
             if(o.GetType() == typeof(String)) return (String)o;
 
-            return o.ToString();
+            return Convert.ToString(o, CultureInfo.InvariantCulture);
         }
 
         /// <summary>Ermittelt den Feld-Wert in String-Format vom spezifizierten Feld, anhand Name</summary>
@@ -1540,7 +1541,7 @@ using CALROREX.Database.DBDefs;
 
             if(o == null) return ""; 
 
-            return (String)o;
+            return Convert.ToString(o, CultureInfo.InvariantCulture);
         }
 
         public String GetFieldText(String FieldName) {

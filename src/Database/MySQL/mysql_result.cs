@@ -211,7 +211,7 @@ namespace CALROREX.Database.MySQL
             case eSQLType.Byte:
                return unchecked((byte)long.Parse(Text, ci));
             case eSQLType.Int16:
-               return short.Parse(Text, ci);
+               return unchecked((short)long.Parse(Text, ci));
             case eSQLType.Int32:
                return unchecked((int)long.Parse(Text, ci));
             case eSQLType.Int64:
