@@ -109,9 +109,9 @@ namespace CALROREX.Database.Tests
             using (CMyServer server = TestServer.NewServer())
             using (CMyDatabase db = RecordSetDb.Make(server, "t3_read",
                 "CREATE TABLE typed (ID INT AUTO_INCREMENT PRIMARY KEY, B TINYINT, S SMALLINT, I INT, L BIGINT, D DOUBLE, C DECIMAL(10,2), " +
-                "DT DATE, TS DATETIME, TM TIME, G VARCHAR(38), BL BLOB, TX TEXT, E VARCHAR(10))",
+                "DT DATE, TS DATETIME, TM TIME, G VARCHAR(38), BL BLOB, TX TEXT, E VARCHAR(10), MI MEDIUMINT)",
                 "INSERT INTO typed VALUES (NULL, 1, -12345, 2000000000, 9000000000, 2.5, 1234.56, '2024-01-31', '2024-01-31 13:45:00', '07:08:09', " +
-                "'" + MyDB.TextFromGUID(guid) + "', X'00FF41', 'Grüße\\nZeile', '')",
+                "'" + MyDB.TextFromGUID(guid) + "', X'00FF41', 'Grüße\\nZeile', '', 8000000)",
                 "INSERT INTO typed (ID) VALUES (NULL)"))
             using (CMyRec rs = new CMyRec(db, "typed"))
             {
@@ -143,6 +143,7 @@ namespace CALROREX.Database.Tests
                 Assert.True(rs.GetTableField("ID").PrimaryKey);
                 Assert.True(rs.GetTableField("ID").AutoNumber);
                 Assert.Equal(eSQLType.Date, rs.GetTableFieldType("DT"));
+                Assert.Equal(rs.GetTableFieldType("MI"), rs.GetFieldType("MI"));
 
                 // The second row holds only NULLs.
                 Assert.True(rs.MoveNext());

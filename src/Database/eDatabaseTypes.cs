@@ -87,7 +87,7 @@ namespace CALROREX.Database
             /// <summary>
             /// Letzter 
             /// </summary>
-            LAST_DATABASE_TYPE = 4096
+            LAST_DATABASE_TYPE = 16384
         }
     }
 }

@@ -24,12 +24,12 @@ namespace CALROREX.Database.MySQL
         case eMySQLTypes.Year:
           return eSQLType.Int16;
         case eMySQLTypes.Long:
+        case eMySQLTypes.Int24:
           return eSQLType.Int32;
      	  case eMySQLTypes.Float:
         case eMySQLTypes.Double:
           return eSQLType.Double;
         case eMySQLTypes.Longlong:
-        case eMySQLTypes.Int24:
           return eSQLType.Int64;
         case eMySQLTypes.Timestamp:
         case eMySQLTypes.Date:
