@@ -290,6 +290,21 @@ namespace CALROREX.Database.Tests
             Guid g = Guid.NewGuid();
             Assert.Equal(g, MyDB.GUIDFromText(MyDB.TextFromGUID(g)));
             Assert.Equal("shop", MyDB.StripFullDatabaseName(MyDB.MakeFullDatabaseName("shop", "/cfg")));
+
+            // CMyDatabase.ReplaceNumber reads the number with a decimal point under any culture.
+            using (NumberText db = new NumberText())
+                RecordSetDb.InGerman(() =>
+                {
+                    string text = "a 12.5 b 7";
+                    Assert.Equal(12.5, db.Replace(ref text, 0, "x"));
+                    Assert.Equal("a x b 7", text);
+                });
+        }
+
+        class NumberText : CMyDatabase
+        {
+            public NumberText() : base(null) { }
+            public double Replace(ref string text, int index, string replaceText) { return ReplaceNumber(ref text, index, replaceText); }
         }
 
         [Fact]

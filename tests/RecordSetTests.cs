@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using CALROREX.Database.DBDefs;
 using CALROREX.Database.MySQL;
@@ -515,7 +516,29 @@ namespace CALROREX.Database.Tests
                     Append(rs, "dispose");
                 }
                 Assert.Equal(1, seen.CountSQL());
+
+                // The transaction that ChangeUser ends does not roll back a later one when finalized.
+                BeginAndChangeUser(db);
+                db.TransactionBegin();
+                Append(rs, "neu");
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                db.TransactionCommit();
+                Assert.Equal(1, seen.CountSQL("NAME = 'neu'"));
+
+                // Closing while the connection of an open transaction is lost ends.
+                db.TransactionBegin();
+                other.ExecuteQuery("KILL " + db.ThreadID);
+                Assert.True(db.Close());
+                Assert.False(db.TransactionActive);
             }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static void BeginAndChangeUser(CMyDatabase db)
+        {
+            db.TransactionBegin();
+            Assert.True(db.ChangeUser(db.Server.User, db.Server.Password));
         }
 
         [Fact]

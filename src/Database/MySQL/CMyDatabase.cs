@@ -507,7 +507,10 @@ namespace CALROREX.Database.MySQL
                 return true;
 
             // The server resets the session on a user change and rolls back open transactions, so
-            // the tracked transaction is dropped without a rollback call.
+            // the tracked transaction is dropped without a rollback call, and without the finalizer
+            // that would send one later.
+            if (this.m_Transaction != null)
+                GC.SuppressFinalize(this.m_Transaction);
             this.m_Transaction = null;
             return this.Connection.ChangeUser(Username, Password, DatabaseName);
         }
@@ -2351,7 +2354,8 @@ namespace CALROREX.Database.MySQL
 
             string strRet = "";
 
-            if (char.IsDigit(c))
+            // Past the last digit run j stands at the end of the text, and nothing is replaced.
+            if (char.IsDigit(c) && j < Text.Length)
             {
                 for (int k = j; k < Text.Length; k++)
                 {
@@ -2368,7 +2372,7 @@ namespace CALROREX.Database.MySQL
                     Text = Text.Insert(j, ReplaceText);
             }
 
-            return Convert.ToDouble(strRet);
+            return strRet.Length == 0 ? 0.0 : Convert.ToDouble(strRet, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         protected string FormatStatusInfo()
@@ -2456,11 +2460,13 @@ namespace CALROREX.Database.MySQL
         protected virtual bool Close(bool logout)
         {
             // The transaction is disposed before the connection, because its Dispose may still
-            // send ROLLBACK over that connection.
+            // send ROLLBACK over that connection. It is taken off first, so the Close that its
+            // Rollback's Open makes on a lost connection does not dispose it again.
             if (m_Transaction != null)
             {
-                m_Transaction.Dispose();
+                CTrans trans = m_Transaction;
                 m_Transaction = null;
+                trans.Dispose();
             }
 
             if (this.Connection != null)
