@@ -90,7 +90,7 @@ namespace CALROREX.Database.Tests
                     (de, "Meier UND Hans", and), (fr, "Meier ET Hans", and), (it, "Meier E Hans", and),
                     (de, "Meier ODER Neil", or), (fr, "Meier OU Neil", or), (it, "Meier OPPURE Neil", or),
                     (de, "Meier OHNE Hans", not), (fr, "Meier SANS Hans", not), (it, "Meier NON Hans", not),
-                    (it, "Meier SENZA Hans", not), (de, "EMPTY", empty), (fr, "VIDE", empty), (it, "vuoto", empty) })
+                    (it, "Meier SENZA Hans", not), (fr, "Meier ne pas Hans", not), (de, "EMPTY", empty), (fr, "VIDE", empty), (it, "vuoto", empty) })
                     Assert.Equal(clause, parser.Parse(text, "NAME"));
                 // Another language's word is text; so is an operator at the end.
                 Assert.Contains("AND (NAME REGEXP '[[:<:]]OU[[:>:]]') AND", it.Parse("Meier OU Hans", "NAME"));
@@ -154,6 +154,9 @@ namespace CALROREX.Database.Tests
                 string range = p.Parse("A-M", "NAME");
                 Assert.Equal("((SUBSTR(NAME,1,1) BETWEEN 'A' AND 'M'))", range);
                 Assert.Equal("1,2,3,7,8", SearchTable.Ids(db, range));
+                string rangeAnd = p.Parse("A-M Meier", "NAME");
+                Assert.Equal("((SUBSTR(NAME,1,1) BETWEEN 'A' AND 'M') AND (NAME LIKE 'Meier%'))", rangeAnd);
+                Assert.Equal("2,3", SearchTable.Ids(db, rangeAnd));
                 Assert.True(p.BeginMode);
 
                 // Several fields: each gets the clause, joined with OR.

@@ -229,11 +229,6 @@ namespace CALROREX.Database.MySQL
                     if (last_word.IndexOf("BETWEEN") != -1)
                         bBetween = true;
                 }
-                // After a value, bNot makes the next value start with "AND ", so adjacent terms
-                // are joined with AND. The bounds of an open BETWEEN must not be joined this way,
-                // hence !bBetween.
-                bNot = !bBetween;
-
 
                 eSQLType FType = m_eFieldType;
                 
@@ -329,6 +324,10 @@ namespace CALROREX.Database.MySQL
                         }
 
                 }
+                // After a value, bNot makes the next value start with "AND ", so adjacent terms
+                // are joined with AND. The bounds of an open BETWEEN must not be joined this way,
+                // hence !bBetween, taken after the value, which may have closed the BETWEEN.
+                bNot = !bBetween;
             }
             // With several words the whole expression is bracketed, so Parse can join fields with
             // OR without mixing operator precedence.
@@ -558,6 +557,16 @@ namespace CALROREX.Database.MySQL
             }
             one_word = AddWord(one_word, false, ref words);
 
+            // A keyword of two words, as the French "NE PAS", is joined back into one word.
+            for (int i = words.Count - 2; i >= 0; i--)
+            {
+                if (string.Compare(words[i] + " " + words[i + 1], KEY_WORDS[IDX_NOT, m_nSprache], true) == 0)
+                {
+                    words[i] += " " + words[i + 1];
+                    words.RemoveAt(i + 1);
+                }
+            }
+
             if (!m_bBeginMode)
             {
                 for (int i = 0; i < words.Count; i++)
@@ -602,17 +611,17 @@ namespace CALROREX.Database.MySQL
                     if (IsKeyWord(one_word, i, words.Count - 1))
                     {
                         one_word = one_word.ToUpper();
-                        if (one_word == KEY_WORDS[IDX_AND, m_nSprache] || one_word == "&&")
+                        if (one_word == KEY_WORDS[IDX_AND, m_nSprache] || one_word == "&&" || one_word == "AND")
                         {
                             one_word = "AND";
                             bKeyWord = true;
                         }
-                        else if (one_word == KEY_WORDS[IDX_OR, m_nSprache] || one_word == "||")
+                        else if (one_word == KEY_WORDS[IDX_OR, m_nSprache] || one_word == "||" || one_word == "OR")
                         {
                             one_word = "OR";
                             bKeyWord = true;
                         }
-                        else if (one_word == KEY_WORDS[IDX_NOT, m_nSprache] || one_word == "!")
+                        else if (one_word == KEY_WORDS[IDX_NOT, m_nSprache] || one_word == "!" || one_word == "NOT")
                         {
                             one_word = "NOT";
                             bKeyWord = true;
@@ -622,7 +631,7 @@ namespace CALROREX.Database.MySQL
                             one_word = "AND NOT";
                             bKeyWord = true;
                         }
-                        else if (one_word == KEY_WORDS[IDX_LEER, m_nSprache])
+                        else if (one_word == KEY_WORDS[IDX_LEER, m_nSprache] || one_word == "EMPTY")
                         {
                             one_word = "EMPTY";
                             bKeyWord = true;
