@@ -28,7 +28,7 @@ namespace CALROREX.Database.MySQL { using System; using System.Windows.Forms; us
         /// </summary>
         private void Dispose(bool disposing) { if(disposing && (m_TABLE_CACHE != null) ) { m_TABLE_CACHE.Dispose(); m_TABLE_CACHE = null; } // IntPtr ist non Managed-Resource.
             // verwaltete Ressourcen werden grunds鋞zlich vom GC freigegeben. Details s. MSDN
-            CWin32Ex.FreeLibrary(m_hLibMySQLDLL); CWin32Ex.FreeLibrary(m_hLibMySQLExDLL); 
+            CWin32Ex.FreeLibrary(m_hLibMySQLDLL); CWin32Ex.FreeLibrary(m_hLibMySQLExDLL); m_hLibMySQLDLL = IntPtr.Zero; m_hLibMySQLExDLL = IntPtr.Zero;
         }
         public void Dispose() { Dispose(true); GC.SuppressFinalize(this); }
 
@@ -88,11 +88,12 @@ namespace CALROREX.Database.MySQL { using System; using System.Windows.Forms; us
         }
         public virtual bool Equals(CMyServer obj) {
 			// Only host (case-insensitive) and port decide equality; user and alias are ignored.
+			if(ReferenceEquals(obj, null)) return false;
 			if(string.Compare(Host, obj.Host, true) != 0) return false;
 			if(Port != obj.Port) return false;
 			return true;
         }
-		public static bool Equals(CMyServer objA, CMyServer objB) { return objA.Equals(objB); }
+		public static bool Equals(CMyServer objA, CMyServer objB) { return ReferenceEquals(objA, null) ? ReferenceEquals(objB, null) : objA.Equals(objB); }
 		public override string ToString() { return string.Format("{0}::{1} ({2})", this.m_sHost, this.m_nPort, this.m_sUser); }
 
 		// Test, ob das Application-Verzeichnis und die MySQL.exe existieren
