@@ -1537,11 +1537,7 @@ using CALROREX.Database.DBDefs;
         }
 
         public String GetFieldText(int FieldIndex) {
-            Object	o = GetFieldObject(FieldIndex);
-
-            if(o == null) return ""; 
-
-            return Convert.ToString(o, CultureInfo.InvariantCulture);
+            return GetFieldValue(FieldIndex);
         }
 
         public String GetFieldText(String FieldName) {
