@@ -264,8 +264,6 @@ namespace CALROREX.Database.MySQL
                 throw new CMySQLException(CMySQLException.eError.ParameterInvalid, "DatabaseName",
                     "DatenbankName darf hier nicht mehr leer sein");
 
-            eDbCheck rc;
-
             using (CMyRec rs = new CMyRec(this))
             {
                 string sql = string.Format("SHOW TABLES FROM `{0}`", DatabaseName);
@@ -278,15 +276,15 @@ namespace CALROREX.Database.MySQL
                     throw new CMySQLException(CMySQLException.eError.ValueInvalid, rs.GetFieldName(0),
                         "Der Felder-Name muss 'Tables_in_????' heissen!");
 
-                string sCloseIt = "";
+                string sCheckSQL = "";
                 string sTableName = "";
-                eDbCheck rc2 = eDbCheck.DatabaseOk;
+                eDbCheck rc = eDbCheck.DatabaseOk;
                 int nColumnMin = int.MaxValue;
                 int nColumnMax = 0;
 
                 // All tables are checked with one CHECK TABLE statement, which returns one or more
                 // message rows per table.
-                sCloseIt += "CHECK TABLE \r\n";
+                sCheckSQL += "CHECK TABLE \r\n";
 
                 bool bOk = rs.MoveFirst();
 
@@ -296,21 +294,21 @@ namespace CALROREX.Database.MySQL
                     nColumnMin = Math.Min(nColumnMin, sTableName.Length);
                     nColumnMax = Math.Max(nColumnMax, sTableName.Length);
 
-                    sCloseIt += " `";
-                    sCloseIt += DatabaseName;
-                    sCloseIt += "`.`";
-                    sCloseIt += sTableName;
-                    sCloseIt += "`, \r\n";
+                    sCheckSQL += " `";
+                    sCheckSQL += DatabaseName;
+                    sCheckSQL += "`.`";
+                    sCheckSQL += sTableName;
+                    sCheckSQL += "`, \r\n";
                     bOk = rs.MoveNext();
                 }
 
                 // Removes the separator after the last table, so "CHECK TABLE `db`.`a`, \r\n
                 // `db`.`b`, \r\n" ends in "`db`.`b`" before FAST QUICK is appended.
-                sCloseIt = sCloseIt.TrimEnd(new char[] { ',', ' ', '\r', '\n' });
-                sCloseIt += "\r\n FAST QUICK";
+                sCheckSQL = sCheckSQL.TrimEnd(new char[] { ',', ' ', '\r', '\n' });
+                sCheckSQL += "\r\n FAST QUICK";
 
-                if (rs.Select(sCloseIt) <= 0)
-                    return rc2;
+                if (rs.Select(sCheckSQL) <= 0)
+                    return rc;
 
                 if (rs.GetFieldName(0) != "Table")
                     throw new CMySQLException(CMySQLException.eError.ValueInvalid, rs.GetFieldName(0),
@@ -349,21 +347,19 @@ namespace CALROREX.Database.MySQL
                         // same applies to a missing .MYD file. Any other error is repairable, but
                         // it never downgrades an earlier not-repairable verdict.
                         if (msgText.IndexOf(".FRM", StringComparison.OrdinalIgnoreCase) != -1)
-                            rc2 = eDbCheck.DefectNotRepairable;
+                            rc = eDbCheck.DefectNotRepairable;
                         else if (msgText.IndexOf(".MYD", StringComparison.OrdinalIgnoreCase) != -1 &&
                             msgText.IndexOf(" not found ", StringComparison.OrdinalIgnoreCase) != -1)
-                            rc2 = eDbCheck.DefectNotRepairable;
-                        else if (rc2 != eDbCheck.DefectNotRepairable)
-                            rc2 = eDbCheck.DefectRepairIt;
+                            rc = eDbCheck.DefectNotRepairable;
+                        else if (rc != eDbCheck.DefectNotRepairable)
+                            rc = eDbCheck.DefectRepairIt;
                     }
 
                     bOk = rs.MoveNext();
                 }
 
-                rc = rc2;
+                return rc;
             }
-
-            return rc;
         }
 
         /// <summary>
@@ -1749,15 +1745,15 @@ namespace CALROREX.Database.MySQL
 
             string[] tabellen = GetTables().Split(new char[] { ',' });
             string sql = "";
-            string MySqlDataPath = this.DatabaseName;
-            string SELECTED_OPTION = EngineType.ToString();
+            string sDatabaseName = this.DatabaseName;
+            string sEngineType = EngineType.ToString();
             foreach (string sTabel in tabellen)
             {
                 string stabname = sTabel.Trim(new char[] { ' ', '`', ',' }).ToUpper();
                 if (!string.IsNullOrEmpty(stabname))
                 {
                     // Names are trimmed of backticks and upper-cased before being quoted again.
-                    sql = string.Format("ALTER TABLE `{0}`.`{1}` ENGINE={2}", MySqlDataPath, stabname, SELECTED_OPTION);
+                    sql = string.Format("ALTER TABLE `{0}`.`{1}` ENGINE={2}", sDatabaseName, stabname, sEngineType);
                     ExecuteQuery(sql);
                 }
             }
@@ -2142,10 +2138,10 @@ namespace CALROREX.Database.MySQL
 
             // The query goes straight to the connection, so LastSQLCommand, AffectedRows and
             // QueryTime keep their values and no reconnect is attempted.
-            int ret2 = Connection.RealQuery("SELECT NOW()");
+            int nRet = Connection.RealQuery("SELECT NOW()");
 
-            if (ret2 != 0)
-                throw new CMySQLException(CMySQLException.eError.ExecuteQueryFailed, ret2, Connection.GetErrorMessage(), "SELECT NOW()");
+            if (nRet != 0)
+                throw new CMySQLException(CMySQLException.eError.ExecuteQueryFailed, nRet, Connection.GetErrorMessage(), "SELECT NOW()");
 
             mysql_result Result = new mysql_result(Connection);
             Result.StoreResult();
@@ -2384,39 +2380,39 @@ namespace CALROREX.Database.MySQL
 
             string ver = GetVariableValue("version");
 
-            long l1 = 0;
-            long l2 = 0;
+            long lGlobalBuffers = 0;
+            long lConnectionBuffers = 0;
             // Servers below 4.0 use the older variable names record_buffer and record_rnd_buffer.
             // The major version is compared as a number, so "10.11" is not taken for below 4.0.
             if (CBasicFunc.StrToInt32(ver) < 4)
             {
-                l1 = GetVariableValueInt64("key_buffer_size") + GetVariableValueInt64("net_buffer_length");
-                l2 = GetVariableValueInt64("myisam_sort_buffer_size") + GetVariableValueInt64("record_buffer") + GetVariableValueInt64("join_buffer_size") + GetVariableValueInt64("record_rnd_buffer");
+                lGlobalBuffers = GetVariableValueInt64("key_buffer_size") + GetVariableValueInt64("net_buffer_length");
+                lConnectionBuffers = GetVariableValueInt64("myisam_sort_buffer_size") + GetVariableValueInt64("record_buffer") + GetVariableValueInt64("join_buffer_size") + GetVariableValueInt64("record_rnd_buffer");
             }
             else
             {
-                l1 = GetVariableValueInt64("key_buffer_size") + GetVariableValueInt64("net_buffer_length");
-                l2 = GetVariableValueInt64("sort_buffer_size") + GetVariableValueInt64("myisam_sort_buffer_size") + GetVariableValueInt64("read_buffer_size") + GetVariableValueInt64("join_buffer_size") + GetVariableValueInt64("read_rnd_buffer_size");
+                lGlobalBuffers = GetVariableValueInt64("key_buffer_size") + GetVariableValueInt64("net_buffer_length");
+                lConnectionBuffers = GetVariableValueInt64("sort_buffer_size") + GetVariableValueInt64("myisam_sort_buffer_size") + GetVariableValueInt64("read_buffer_size") + GetVariableValueInt64("join_buffer_size") + GetVariableValueInt64("read_rnd_buffer_size");
             }
-            long l3 = GetVariableValueInt64("max_connections");
+            long lMaxConnections = GetVariableValueInt64("max_connections");
             // This is the estimated peak memory in MB: global buffers plus per-connection buffers
             // times max_connections. For example, 16 MB global, 4 MB per connection and 100
             // connections give (16 + 4 * 100) = 416.
-            long l4 = (l1 + (l2 * l3)) / (1024 * 1024);
+            long lMaxMemoryMB = (lGlobalBuffers + (lConnectionBuffers * lMaxConnections)) / (1024 * 1024);
 
             // Laufzeit des Servers in Sekunden
             TimeSpan ts = TimeSpan.FromSeconds((double)GetStatusValueInt64("Uptime"));
 
-            long l5 = GetStatusValueInt64("Threads_connected");
-            long l6 = GetStatusValueInt64("Questions");
-            long l7 = GetStatusValueInt64("Slow_queries");
-            long l8 = GetStatusValueInt64("Open_tables");
+            long lThreadsConnected = GetStatusValueInt64("Threads_connected");
+            long lQuestions = GetStatusValueInt64("Questions");
+            long lSlowQueries = GetStatusValueInt64("Slow_queries");
+            long lOpenTables = GetStatusValueInt64("Open_tables");
             // Com_flush counts the FLUSH statements on MySQL and MariaDB alike; MariaDB has no
             // Flush_commands.
-            long l9 = GetStatusValueInt64("Com_flush");
+            long lFlushCommands = GetStatusValueInt64("Com_flush");
 
             // Hier wird die Zeit in Sekunden verwendet
-            double rl3 = (double)l6 / ts.TotalSeconds;
+            double dQueriesPerSec = (double)lQuestions / ts.TotalSeconds;
 
             // Placeholders are not in argument order: {11} is DataPath, {12} Open tables and {13}
             // Queries/Sec.
@@ -2431,8 +2427,8 @@ namespace CALROREX.Database.MySQL
                 "Flush tables: {10:###,##0}\n" +
                 "Open tables: {12:###,##0}\n" +
                 "Queries/Sec: {13:0.###}",
-                this.Server.Host, ver, l4, l1 / (1024 * 1024), l3, l2 / (1024 * 1024), ts, l5, l6, l7, l9,
-                this.Server.DataPath, l8, rl3);
+                this.Server.Host, ver, lMaxMemoryMB, lGlobalBuffers / (1024 * 1024), lMaxConnections, lConnectionBuffers / (1024 * 1024), ts, lThreadsConnected, lQuestions, lSlowQueries, lFlushCommands,
+                this.Server.DataPath, lOpenTables, dQueriesPerSec);
         }
 
         #endregion Private Methoden
