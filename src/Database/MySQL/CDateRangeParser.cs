@@ -99,7 +99,7 @@ namespace CALROREX.Database.MySQL
         char GetChar(int index)
         {
             if (index >= 0 && index < m_iStringLength)
-                return m_sText[index++];
+                return m_sText[index];
 
             return '\0';
         }

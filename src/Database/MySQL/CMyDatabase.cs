@@ -628,7 +628,7 @@ namespace CALROREX.Database.MySQL
                 throw new CMySQLException(CMySQLException.eError.MemberNotValid, "!this.Connected && !Open()", "Keine Verbindung zum MySQL-Server");
 
             // Die letzte Query wird in ein Attribut gecoppelt
-            this.m_sql = Query.TrimEnd(new char[] { });
+            this.m_sql = Query.TrimEnd();
 
             if (string.IsNullOrEmpty(m_sql))
                 throw new CMySQLException(CMySQLException.eError.MemberNotValid, "CMyDatabase.m_sql", "Die Query darf nicht leer sein");
@@ -1080,7 +1080,7 @@ namespace CALROREX.Database.MySQL
 
             int ToLen = (2 * (from.Length + 1));
             if (to.Capacity < ToLen)
-                to = new StringBuilder(2 * (from.Length + 1));
+                to = new StringBuilder(ToLen);
 
             LibMySQL.mysql_real_escape_string(this.Connection.m_mysql, to, from, from.Length);
 
@@ -1996,7 +1996,7 @@ namespace CALROREX.Database.MySQL
                     // -------------------------------------------
                     // Dateien aus dem Verzeichnis der Quell-Datenbank in das Zielverzeichnis kopieren
                     if (sourceDB.CopyAllFiles(sourceDB.Path, targetDB.Path, true,
-                        (ProgressWnd != null ? true : false)) < 0)
+                        ProgressWnd != null) < 0)
                         throw new CMySQLException(CMySQLException.eError.ResultUnexpected, "sourceDB.CopyAllFiles()",
                             "Die Dateien konnten nicht kopiert werden");
                 }
@@ -2401,7 +2401,7 @@ namespace CALROREX.Database.MySQL
             long lMaxMemoryMB = (lGlobalBuffers + (lConnectionBuffers * lMaxConnections)) / (1024 * 1024);
 
             // Laufzeit des Servers in Sekunden
-            TimeSpan ts = TimeSpan.FromSeconds((double)GetStatusValueInt64("Uptime"));
+            TimeSpan ts = TimeSpan.FromSeconds(GetStatusValueInt64("Uptime"));
 
             long lThreadsConnected = GetStatusValueInt64("Threads_connected");
             long lQuestions = GetStatusValueInt64("Questions");
@@ -2412,7 +2412,7 @@ namespace CALROREX.Database.MySQL
             long lFlushCommands = GetStatusValueInt64("Com_flush");
 
             // Hier wird die Zeit in Sekunden verwendet
-            double dQueriesPerSec = (double)lQuestions / ts.TotalSeconds;
+            double dQueriesPerSec = lQuestions / ts.TotalSeconds;
 
             // Placeholders are not in argument order: {11} is DataPath, {12} Open tables and {13}
             // Queries/Sec.

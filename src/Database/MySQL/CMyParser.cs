@@ -655,11 +655,11 @@ namespace CALROREX.Database.MySQL
                     {
                         if (tmp_word.Length > 1)
                         {
-                            tmp_word = tmp_word.TrimEnd(new char[0]);
-                            // TrimEnd with an empty array strips whitespace, here the space added
-                            // after the last word. The "%" then makes the phrase a begins-with
-                            // pattern: Meier Hans becomes "^Meier Hans%", which the string branch
-                            // turns into (### LIKE 'Meier Hans%').
+                            tmp_word = tmp_word.TrimEnd();
+                            // TrimEnd strips the space added after the last word. The "%" then
+                            // makes the phrase a begins-with pattern: Meier Hans becomes
+                            // "^Meier Hans%", which the string branch turns into
+                            // (### LIKE 'Meier Hans%').
                             tmp_word += "%";
                             words[iNew++] = tmp_word;
                         }
@@ -677,7 +677,7 @@ namespace CALROREX.Database.MySQL
                 }
                 if (tmp_word.Length > 1)
                 {
-                    tmp_word = tmp_word.TrimEnd(new char[0]);
+                    tmp_word = tmp_word.TrimEnd();
                     tmp_word += "%";
                     words[iNew++] = tmp_word;
                 }

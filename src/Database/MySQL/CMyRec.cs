@@ -506,7 +506,7 @@ using CALROREX.Database.DBDefs;
             s = m_sql.Replace("\r", "").Replace("\n", "");
             while(s.IndexOf("  ") != -1) s = s.Replace("  ", " ");
             s = String.Format(
-"   Database: {0}\n      Table: {1}\n    Command: {2}\n     Result: {3} Rows with {4} Cols\nDumped Rows: from {6} to {7}\n Query-Time: {5} sec\n\n",  DatabaseName, TableName, s, nRecordCount, nFieldCount, ((((double)QueryTime) / 1000.0)).ToString("###,##0.00"), (StartRow+1).ToString("###,##0"), (EndRow+1).ToString("###,##0"));
+"   Database: {0}\n      Table: {1}\n    Command: {2}\n     Result: {3} Rows with {4} Cols\nDumped Rows: from {6} to {7}\n Query-Time: {5} sec\n\n",  DatabaseName, TableName, s, nRecordCount, nFieldCount, (QueryTime / 1000.0).ToString("###,##0.00"), (StartRow+1).ToString("###,##0"), (EndRow+1).ToString("###,##0"));
             if(Output != null) {
                 Output.WriteLine(s);
             }
@@ -646,7 +646,7 @@ using CALROREX.Database.DBDefs;
         }
 
         public Boolean SelectLargeResult() {
-            return( SelectLargeResult((String)null) );
+            return( SelectLargeResult(null) );
         }
 
         public long Select(String sql, Boolean bShowErrorMessage) {
@@ -658,7 +658,7 @@ using CALROREX.Database.DBDefs;
         }
         
         public long Select() {
-            return this.Select((String)null, true);
+            return this.Select(null, true);
         }
         
         public long Select(String WhereClause, String FieldList, String ORDERClause) {
@@ -782,7 +782,7 @@ using CALROREX.Database.DBDefs;
             if(!StartsWith(sqlWHERE, "SELECT ")) {
                 if((sqlWHERE.Length > 0) && !StartsWith(sqlWHERE, "WHERE ")) sqlWHERE = "WHERE (" + sqlWHERE + ")";
                 sqlWHERE = String.Format("SELECT '1' FROM `{0}` \r\n", this.TableName) + sqlWHERE;
-                sqlWHERE = sqlWHERE.TrimEnd(new Char[]{});
+                sqlWHERE = sqlWHERE.TrimEnd();
             }
             
             sqlWHERE += " \r\nLIMIT 1";
@@ -1236,7 +1236,7 @@ using CALROREX.Database.DBDefs;
         public Boolean ExistField(String FieldName) {
             if(String.IsNullOrEmpty(FieldName) || this.FieldCount <= 0) return false;
 
-            return !(this.m_result.GetFieldIndex(FieldName) == -1);
+            return this.m_result.GetFieldIndex(FieldName) != -1;
         }
 
         /// <summary>Ermittelt den Feld-Index anhand des Namens</summary>

@@ -33,8 +33,8 @@ namespace CALROREX.Database.MySQL { using System; using System.Windows.Forms; us
         public void Dispose() { Dispose(true); GC.SuppressFinalize(this); }
 
         public static void ExitLibMySQL() { LibMySQL.mysql_server_end(); }
-        public static bool IsLibraryThreadSafe() { return LibMySQL.mysql_thread_safe() == (uint)1; }
-        public static Int64 LibraryVersion() { return (Int64)(LibMySQL.mysql_get_client_version()); }
+        public static bool IsLibraryThreadSafe() { return LibMySQL.mysql_thread_safe() == 1; }
+        public static Int64 LibraryVersion() { return LibMySQL.mysql_get_client_version(); }
 
         public void ClearTableCache() { TABLE_CACHE.RemoveAll(); }
         public bool ClearTableCache(CMyDatabase db) { return TABLE_CACHE.RemoveTables(db); }
@@ -99,7 +99,7 @@ namespace CALROREX.Database.MySQL { using System; using System.Windows.Forms; us
 		// Test, ob das Application-Verzeichnis und die MySQL.exe existieren
         public bool ConnectApplicationToServer(string ProgramExePath, string ConnectErrorMsg, string DataDirErrorMsg)
         {
-            if(string.IsNullOrEmpty(ProgramExePath) | (!System.IO.Directory.Exists(ProgramExePath) && !System.IO.File.Exists(ProgramExePath))) { 
+            if(string.IsNullOrEmpty(ProgramExePath) || (!System.IO.Directory.Exists(ProgramExePath) && !System.IO.File.Exists(ProgramExePath))) { 
                 throw new CMySQLException(CMySQLException.eError.ParameterInvalid, "ProgramExePath", string.Format("Das Programm-Verzeichnis {0} muss existieren", ProgramExePath == null ? "" : ProgramExePath)); 
 			}
             int nError = 0; string sError=""; string sWrongPath = "";

@@ -268,17 +268,13 @@ namespace CALROREX.Database.MySQL
       public bool ChangeUser(string username, string password, string database)
       {
          // The library signals success with zero.
-         bool bRetVal = LibMySQL.mysql_change_user(m_mysql, username, password, database) == 0;
-
-         return bRetVal;
+         return LibMySQL.mysql_change_user(m_mysql, username, password, database) == 0;
       }
 
       public int RealQuery(string query)
       {
          // The library result is passed through unchanged: zero on success, nonzero on error.
-         int bRetVal = LibMySQL.mysql_real_query(m_mysql, query, query.Length);
-
-         return bRetVal;
+         return LibMySQL.mysql_real_query(m_mysql, query, query.Length);
       }
    };
 }
