@@ -154,30 +154,30 @@ namespace CALROREX.Database.MySQL
 
             List<string> words = new List<string>();
             string result = "";
-            string last_word = "";
+            string word = "";
             bool bNot = false;
             bool bBetween = false;
             SplitWords(str, ref words);
             for( int i = 0; i < words.Count; i++ )
             {
-                last_word = words[i];
+                word = words[i];
                 // IsKeyWord leaves a trailing operator to be searched for as text, while EMPTY
                 // counts wherever it stands.
-                if (IsKeyWord(last_word, i, words.Count - 1))
+                if (IsKeyWord(word, i, words.Count - 1))
                 {
-                    last_word = last_word.ToUpper();
+                    word = word.ToUpper();
                     if (!string.IsNullOrEmpty(result))
                     {
                         if (result[result.Length - 1] != ' ')  // leerze hinzufgen falls noch nicht vorhanden
                             result += " ";
                     }
-                    if (string.Compare(last_word, "BETWEEN", true) == 0)
+                    if (string.Compare(word, "BETWEEN", true) == 0)
                         bBetween = true;
                     else if (bBetween)
                     {
                         // An AND met while a BETWEEN is open is dropped, because the template
                         // supplies its own AND.
-                        if (string.Compare(last_word, "AND", true) == 0)
+                        if (string.Compare(word, "AND", true) == 0)
                         {
                             bNot = false;
                             continue;
@@ -187,27 +187,27 @@ namespace CALROREX.Database.MySQL
                     }
                     // A NOT directly after a value becomes "AND NOT", so "a NOT b" gives "a AND
                     // NOT b". A leading NOT stays alone.
-                    if (bNot && string.Compare(last_word, "NOT", true) == 0)
+                    if (bNot && string.Compare(word, "NOT", true) == 0)
                         result += "AND ";
                     bNot = false;
                     // The next two values fill the template: #1# becomes the field, #2# the first
                     // bound, #3# the second, which also closes the BETWEEN.
                     if (bBetween)
                         result += "(#1# BETWEEN #2# AND #3#)";
-                    else if (string.Compare(last_word, "EMPTY", true) == 0)
+                    else if (string.Compare(word, "EMPTY", true) == 0)
                         result += "((### IS NULL) OR (### = '" + "'))";
                     else
-                        result += last_word;
+                        result += word;
                     continue;
                 }
-                if (!string.IsNullOrEmpty(last_word))
+                if (!string.IsNullOrEmpty(word))
                 {
                     // The quotes that mark a phrase are stripped, and an empty phrase is skipped.
-                    if (last_word[0] == '"')
-                        last_word = last_word.Remove(0, 1);
-                    if (last_word[last_word.Length - 1] == '"')
-                        last_word = last_word.Remove(last_word.Length - 1, 1);
-                    if (string.IsNullOrEmpty(last_word))
+                    if (word[0] == '"')
+                        word = word.Remove(0, 1);
+                    if (word[word.Length - 1] == '"')
+                        word = word.Remove(word.Length - 1, 1);
+                    if (string.IsNullOrEmpty(word))
                         continue;
                 }
 
@@ -225,14 +225,14 @@ namespace CALROREX.Database.MySQL
                 {
                     // In begin mode a date arrives as a "^...%" phrase. These markers, and any
                     // '*', are removed so the value can be parsed as a date.
-                    last_word = last_word.Trim(new char[] { '*', '%', '^' });
-                    if (last_word.IndexOf("BETWEEN") != -1)
+                    word = word.Trim(new char[] { '*', '%', '^' });
+                    if (word.IndexOf("BETWEEN") != -1)
                         bBetween = true;
                 }
 
                 eSQLType FType = m_eFieldType;
                 
-                if( MyDB.HasSearchJoker( last_word))
+                if( MyDB.HasSearchJoker( word))
                     FType = eSQLType.String;  // nicht richtig mit den zahlen!
 
                 switch (FType)
@@ -248,15 +248,15 @@ namespace CALROREX.Database.MySQL
                             {
                                 result = result.Replace("#1#", "###");
                                 if (result.IndexOf("#2#") != -1)
-                                    result = result.Replace("#2#", "'" + MyDB.CheckMySQLString(last_word, true) + "'");
+                                    result = result.Replace("#2#", "'" + MyDB.CheckMySQLString(word, true) + "'");
                                 else
                                 {
-                                    result = result.Replace("#3#", "'" + MyDB.CheckMySQLString(last_word, true) + "'");
+                                    result = result.Replace("#3#", "'" + MyDB.CheckMySQLString(word, true) + "'");
                                     bBetween = false;
                                 }
                             }
                             else
-                                result += "(### = '" + MyDB.CheckMySQLString(last_word, true) + "')";
+                                result += "(### = '" + MyDB.CheckMySQLString(word, true) + "')";
                             break;
                         }
                     case eSQLType.DateTime:
@@ -269,7 +269,7 @@ namespace CALROREX.Database.MySQL
                             {
                                 // "from-to" typed without spaces came as BETWEEN, from, to: the
                                 // bounds fill the template, and the first decides DATE() or TIME().
-                                string date = GetDateString(last_word, ref FType);
+                                string date = GetDateString(word, ref FType);
                                 result = result.Replace("#1#", FType == eSQLType.Date ? "DATE(###)" : (FType == eSQLType.Time ? "TIME(###)" : "###"));
                                 if (result.IndexOf("#2#") != -1)
                                     result = result.Replace("#2#", date);
@@ -280,7 +280,7 @@ namespace CALROREX.Database.MySQL
                                 }
                             }
                             else
-                                result += GetDateField(last_word, FType);
+                                result += GetDateField(word, FType);
                             break;
                         }
                     case eSQLType.String:
@@ -293,33 +293,33 @@ namespace CALROREX.Database.MySQL
                                     // For text ranges the field is cut to the length of the first
                                     // bound. In begin mode "A-M" gives (SUBSTR(###,1,1) BETWEEN
                                     // 'A' AND 'M'), so "Meier" falls inside.
-                                    string sub = string.Format("SUBSTR(###,1,{0})", last_word.Length);
+                                    string sub = string.Format("SUBSTR(###,1,{0})", word.Length);
                                     result = result.Replace("#1#", sub);
                                 }
                                 if (result.IndexOf("#2#") != -1)
-                                    result = result.Replace("#2#", "'" + MyDB.CheckMySQLString(last_word, true) + "'");
+                                    result = result.Replace("#2#", "'" + MyDB.CheckMySQLString(word, true) + "'");
                                 else
                                 {
-                                    result = result.Replace("#3#", "'" + MyDB.CheckMySQLString(last_word, true) + "'");
+                                    result = result.Replace("#3#", "'" + MyDB.CheckMySQLString(word, true) + "'");
                                     bBetween = false;
                                 }
                             }
-                            else if (last_word[0] == '^')
+                            else if (word[0] == '^')
                             {
-                                last_word = last_word.Remove(0, 1);
-                                result += "(### LIKE '" + MyDB.CheckMySQLString(last_word, false) + "')";
+                                word = word.Remove(0, 1);
+                                result += "(### LIKE '" + MyDB.CheckMySQLString(word, false) + "')";
                             }
-                            else if (last_word[0] == '~')
+                            else if (word[0] == '~')
                             {
-                                last_word = last_word.Remove(0, 1);
-                                result += "(### SOUNDS LIKE '" + MyDB.CheckMySQLString(last_word, true) + "')";
+                                word = word.Remove(0, 1);
+                                result += "(### SOUNDS LIKE '" + MyDB.CheckMySQLString(word, true) + "')";
                             }
-                            else if (m_bAutoWildcard || MyDB.HasSearchJoker(last_word))
+                            else if (m_bAutoWildcard || MyDB.HasSearchJoker(word))
                             {
-                                result += MakeRegExpString(last_word);
+                                result += MakeRegExpString(word);
                             }
                             else
-                                result += "(### = '" + MyDB.CheckMySQLString(last_word, false) + "')";
+                                result += "(### = '" + MyDB.CheckMySQLString(word, false) + "')";
                             break;
                         }
 
@@ -425,10 +425,10 @@ namespace CALROREX.Database.MySQL
             // match inside a word.
             string result = "(### REGEXP " + "'[[:<:]]";
             // Text must not be empty.
-            bool bAround1 = (Text[0] == '%');
-            bool bAround2 = (Text[Text.Length - 1] == '%');
+            bool bLeadingWildcard = (Text[0] == '%');
+            bool bTrailingWildcard = (Text[Text.Length - 1] == '%');
             Text = Text.Trim(new char[] { '%' });
-            if (bAround1)
+            if (bLeadingWildcard)
                 result += ".*";
             for (int i = 0; i < Text.Length; i++)
             {
@@ -452,7 +452,7 @@ namespace CALROREX.Database.MySQL
                     result += "[[:<:]]";
                 }
             }
-            if (bAround2)
+            if (bTrailingWildcard)
                 result += ".*";
             result += "[[:>:]]')";
             // A trailing non-word character leaves an empty boundary pair at the end, and this

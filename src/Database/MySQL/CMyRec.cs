@@ -1091,7 +1091,7 @@ using CALROREX.Database.DBDefs;
         /// <summary>Nächster Record im Resultat-Set.</summary>
         /// <returns>Gibt true zurück, falls der nächste Record existiert.</returns>
         public Boolean MoveNext() {
-            long ColumnToMove = this.m_CurRowIndex;
+            long CurRow = this.m_CurRowIndex;
             this.m_CurRowIndex = -1;
 
             this.ClearFieldCache();
@@ -1100,14 +1100,14 @@ using CALROREX.Database.DBDefs;
 
             if(this.m_db_use != null) {
                 if(this.m_result.FetchRow() == true) {
-                    this.m_CurRowIndex = ColumnToMove + 1;
+                    this.m_CurRowIndex = CurRow + 1;
                     return true;
                 }
                 else return false;
             }
 
-            if(ColumnToMove + 1 < this.RecordCount) {
-                MoveTo(ColumnToMove + 1);
+            if(CurRow + 1 < this.RecordCount) {
+                MoveTo(CurRow + 1);
                 return true;
             }
 
@@ -1131,13 +1131,13 @@ using CALROREX.Database.DBDefs;
         protected Boolean FindRowCompareText(String FieldData, String SearchText) {
             if(SearchText == null || SearchText.Length == 0) return false;
 
-            char c = SearchText[0];
-            char c2 = SearchText[SearchText.Length - 1];
-            if(c == '%' || c == '*' || c2 == '%' || c2 == '*') {
+            char cFirst = SearchText[0];
+            char cLast = SearchText[SearchText.Length - 1];
+            if(cFirst == '%' || cFirst == '*' || cLast == '%' || cLast == '*') {
                 SearchText = SearchText.Trim(new char[] { '*', '%' });
-                if((c == '%' || c == '*') && (c2 == '%' || c2 == '*')) return (FieldData.IndexOf(SearchText, 0, StringComparison.OrdinalIgnoreCase) != -1);
-                if(c == '%' || c == '*') return FieldData.EndsWith(SearchText, StringComparison.OrdinalIgnoreCase);
-                if(c2 == '%' || c2 == '*') return FieldData.StartsWith(SearchText, StringComparison.OrdinalIgnoreCase);
+                if((cFirst == '%' || cFirst == '*') && (cLast == '%' || cLast == '*')) return (FieldData.IndexOf(SearchText, 0, StringComparison.OrdinalIgnoreCase) != -1);
+                if(cFirst == '%' || cFirst == '*') return FieldData.EndsWith(SearchText, StringComparison.OrdinalIgnoreCase);
+                if(cLast == '%' || cLast == '*') return FieldData.StartsWith(SearchText, StringComparison.OrdinalIgnoreCase);
                 return (FieldData.IndexOf(SearchText, 0, StringComparison.OrdinalIgnoreCase) != -1);
             }
             return( String.Compare(FieldData, SearchText, true)==0 );
@@ -1423,9 +1423,9 @@ using CALROREX.Database.DBDefs;
         /// <param name="FieldName">Name des Datenbank-Felds.</param>
         /// <param name="guid">GUID</param>
         public Boolean SetFieldGUID(String FieldName, System.Guid guid) {
-            String	cGUID = MyDB.TextFromGUID( guid );
+            String	sGUID = MyDB.TextFromGUID( guid );
 
-            return SetFieldValue(FieldName, cGUID, eSQLType.String);
+            return SetFieldValue(FieldName, sGUID, eSQLType.String);
         }
 
         /// <summary>
@@ -1647,13 +1647,13 @@ using CALROREX.Database.DBDefs;
         public Guid GetFieldGUID(int FieldIndex) {
             if(FieldIndex < 0 || FieldIndex >= FieldCount) throw new CMySQLException(CMySQLException.eError.FieldIndexOutOfRange, FieldIndex, FieldCount, LastSQLCommand);
 
-            String	cGUID = this.GetFieldText(FieldIndex);
+            String	sGUID = this.GetFieldText(FieldIndex);
 
-            if(string.IsNullOrEmpty(cGUID) == true) {
+            if(string.IsNullOrEmpty(sGUID) == true) {
                 return Guid.Empty;
             }
 
-            return MyDB.GUIDFromText(cGUID);
+            return MyDB.GUIDFromText(sGUID);
         }
         
         public Guid GetFieldGUID(String FieldName) {

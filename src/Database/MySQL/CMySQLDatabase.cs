@@ -431,11 +431,11 @@ public class CMySQLDatabase : CMyDatabase
       CDateTime  dtNow = CDateTime.Now;
       string     osVer = MyDB.GetOSVersion();
 
-      string     tmpStr = ini.ReadString("LOGINS", regName, "0");
+      string     sLoginEntry = ini.ReadString("LOGINS", regName, "0");
       // A missing entry reads as "0", so the first login writes 1.
-      int        tmpInt = CBasicFunc.StrToInt32(tmpStr) + 1;
+      int        anzLogins = CBasicFunc.StrToInt32(sLoginEntry) + 1;
 
-  		tmpStr = ( tmpInt.ToString()
+  		sLoginEntry = ( anzLogins.ToString()
   			       + "  " + dtNow.ToString(eDateFormats.DD_MM_YYYY_HH_MM_SS)
   			       + " [" + osVer + "]");
 
@@ -445,14 +445,14 @@ public class CMySQLDatabase : CMyDatabase
 			// transaction, which is rolled back on error.
 			if (TransactionActive)
 			{
-        ini.WriteString("LOGINS", regName, tmpStr);
+        ini.WriteString("LOGINS", regName, sLoginEntry);
 			}
 			else
 			{
 				try
 				{
 					TransactionBegin(true);
-          ini.WriteString("LOGINS", regName, tmpStr);
+          ini.WriteString("LOGINS", regName, sLoginEntry);
 					TransactionCommit();
 				}
 				catch (Exception)

@@ -1,6 +1,6 @@
 namespace CALROREX.Database.MySQL { using System; using System.Windows.Forms; using System.Collections.Generic; using System.Text; using CALROREX.Standard.BasicFunc; using utilUIDotNet.Util; using System.Runtime.InteropServices; using CALROREX.Standard.DES; public class CMyServer : IDisposable
     {
-        private bool m_nConnectAllowed = true;
+        private bool m_bConnectAllowed = true;
         private string m_sHost = "";
         private string m_sAlias = "";
         private int m_nPort = 0;
@@ -48,7 +48,7 @@ namespace CALROREX.Database.MySQL { using System; using System.Windows.Forms; us
         public string DataPath { get { return m_sDataRootPath; } }
         public string MySQLProgramPath { get { return m_sMySQLProgramPath; } }
         
-        public bool ConnectAllowed { get { return m_nConnectAllowed; } private set { m_nConnectAllowed = value; } }
+        public bool ConnectAllowed { get { return m_bConnectAllowed; } private set { m_bConnectAllowed = value; } }
         
         /// <summary>
         /// Port, host and user must be set; an empty password is allowed.
@@ -122,26 +122,26 @@ namespace CALROREX.Database.MySQL { using System; using System.Windows.Forms; us
             if(string.IsNullOrEmpty(ServerIniFileName)) { throw new CMySQLException(CMySQLException.eError.ParameterInvalid, "ServerIniFileName", "ServerIniFileName darf nicht leer sein"); }
 
             // Defaults: Werte, die z.B. eine 鋠tere 'server.ini' nicht enthielt.
-            m_nConnectAllowed = true;
+            m_bConnectAllowed = true;
             // Every field is reset first, so a missing file or key never leaves values from an
             // earlier load behind.
             m_sHost = ""; m_sAlias = ""; m_nPort = 0; m_sUser = ""; m_sPassword = ""; m_sMySQLProgramPath = ""; m_sDataRootPath = "";
 
-            char sDirSeparator = System.IO.Path.DirectorySeparatorChar;
+            char cDirSeparator = System.IO.Path.DirectorySeparatorChar;
             // Trailing spaces and separators are removed, e.g. "C:\App\ " becomes "C:\App" before
             // the file name is appended.
-            string sIniFile = ServerIniFileName.TrimEnd(' ', sDirSeparator);
+            string sIniFile = ServerIniFileName.TrimEnd(' ', cDirSeparator);
 
             if(string.IsNullOrEmpty(sIniFile)) { throw new CMySQLException(CMySQLException.eError.ValueInvalid, "server_ini", "server_ini darf nicht leer sein"); }
             // A path not ending in ".ini" is taken as a directory holding the server ini file.
-            if(!sIniFile.EndsWith(".ini", StringComparison.OrdinalIgnoreCase)) { sIniFile += sDirSeparator.ToString() + ""+"S"+"e"+"rv"+"e"+"r"+"."+"in"+"i"; }
+            if(!sIniFile.EndsWith(".ini", StringComparison.OrdinalIgnoreCase)) { sIniFile += cDirSeparator.ToString() + ""+"S"+"e"+"rv"+"e"+"r"+"."+"in"+"i"; }
             
             // After the reset, a missing file leaves the object invalid.
             if(!System.IO.File.Exists(sIniFile)) return false;
             CIniFile cIni = new CIniFile(sIniFile);
             m_sHost = cIni.Read(""+"SQL-S"+"e"+"rver", ""+"Server", ""+"loc"+"alhost");
             m_sDataRootPath = cIni.ReadPath(""+"SQL-S"+"e"+"rver", ""+"DataD"+"i"+"r"); m_sMySQLProgramPath = cIni.ReadPath(""+"SQL-S"+"e"+"rver", ""+"Serv"+"e"+"rDir");
-            m_nConnectAllowed = cIni.ReadBool(""+"S"+"QL"+"-"+"S"+"e"+"rv"+"e"+"r", ""+"Ca"+"nCo"+"n"+"nec"+"t", true);
+            m_bConnectAllowed = cIni.ReadBool(""+"S"+"QL"+"-"+"S"+"e"+"rv"+"e"+"r", ""+"Ca"+"nCo"+"n"+"nec"+"t", true);
 
             // Optionale Parameter
             m_sAlias = cIni.Read("SQL-Server", "Alias"); m_nPort = cIni.ReadInt32("SQL-Server", "Port", 0); m_sUser = cIni.Read("SQL-Server", "User", "calrorex_root"); m_sPassword = cIni.Read("SQL-Server", "Password");
@@ -189,9 +189,9 @@ namespace CALROREX.Database.MySQL { using System; using System.Windows.Forms; us
             string sDatabaseName = MyDB.StripFullDatabaseName(DatabaseName, MyDB.eDBNamePart.Database);
             // The check runs on a copy, so loading another ini file does not overwrite this
             // instance's settings.
-            using(CMyServer db = this.CopyForMultiThreading()) {
-                if(!string.IsNullOrEmpty(sDatabaseIni) && !db.LoadServerINI(sDatabaseIni)) return false;
-                using(CMyDatabase dbase = new CMyDatabase(db)) {
+            using(CMyServer server = this.CopyForMultiThreading()) {
+                if(!string.IsNullOrEmpty(sDatabaseIni) && !server.LoadServerINI(sDatabaseIni)) return false;
+                using(CMyDatabase dbase = new CMyDatabase(server)) {
                     using(CMyRec mrc = new CMyRec(dbase)) {
                             // Backslashes are doubled before quotes are escaped, so the backslash
                             // added for a quote is not doubled again.

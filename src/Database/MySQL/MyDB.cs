@@ -449,8 +449,8 @@ namespace CALROREX.Database.MySQL
       if( string.IsNullOrEmpty( col_Field ) )
         return field;
 
-      int brd1 = col_Type.IndexOf( '(' );
-      int brd2 = col_Type.IndexOf( ')' );
+      int openBracket = col_Type.IndexOf( '(' );
+      int closeBracket = col_Type.IndexOf( ')' );
       int space = col_Type.IndexOf( ' ' );
 
       field.Name = col_Field;
@@ -461,10 +461,10 @@ namespace CALROREX.Database.MySQL
         col_Type = col_Type.Substring( 0, space );
       // The number in the brackets becomes the size, and the type name is what precedes the
       // bracket. Example: "varchar(40)" gives Size 40 and type "varchar".
-      if( ( brd1 >= 0 ) && ( brd2 >= 0 ) && brd2 > brd1 )
+      if( ( openBracket >= 0 ) && ( closeBracket >= 0 ) && closeBracket > openBracket )
       {
-        field.Size = GetNum( col_Type, brd1 + 1 );
-        col_Type = col_Type.Substring( 0, brd1 );
+        field.Size = GetNum( col_Type, openBracket + 1 );
+        col_Type = col_Type.Substring( 0, openBracket );
       }
 
       // Each default size applies only when no bracket length was given. Unlisted type names keep

@@ -74,15 +74,15 @@ namespace CALROREX.Database.MySQL
          m_fields = new MYSQL_FIELD[LibMySQL.mysql_num_fields(m_result)];
          // MYSQL_FIELD: 7 pointers, length and max_length (unsigned long), 7 lengths (unsigned
          // int), then flags, decimals, charsetnr and type.
-         int nFlags = 7 * IntPtr.Size + 2 * LibMySQL.CLongSize + 7 * 4;
+         int nFlagsOffset = 7 * IntPtr.Size + 2 * LibMySQL.CLongSize + 7 * 4;
          for (int i = 0; i < m_fields.Length; i++)
          {
             IntPtr f = LibMySQL.mysql_fetch_field_direct(m_result, (uint)i);
             MYSQL_FIELD field = new MYSQL_FIELD();
             field.Name = LibMySQL.FromPtr(Marshal.ReadIntPtr(f));
             field.Size = (uint)ReadCLong(f, 7 * IntPtr.Size);
-            field.Flags = (eFieldAttr)Marshal.ReadInt32(f, nFlags);
-            field.Type = MyDB.ChangeFieldType((eMySQLTypes)Marshal.ReadInt32(f, nFlags + 12), field.Flags);
+            field.Flags = (eFieldAttr)Marshal.ReadInt32(f, nFlagsOffset);
+            field.Type = MyDB.ChangeFieldType((eMySQLTypes)Marshal.ReadInt32(f, nFlagsOffset + 12), field.Flags);
             m_fields[i] = field;
          }
       }
