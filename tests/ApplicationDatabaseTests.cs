@@ -9,7 +9,7 @@ using Xunit;
 namespace CALROREX.Database.Tests
 {
     /// <summary>
-    /// Job 9 helpers: a data root of its own holding DBS/DAT/t5a_SQL.rdd (two revisions) and a
+    /// Helpers: a data root of its own holding DBS/DAT/t5a_SQL.rdd (two revisions) and a
     /// CMySQLDatabase subclass over it.
     /// </summary>
     static class AppDb
@@ -60,12 +60,12 @@ namespace CALROREX.Database.Tests
         }
     }
 
-    class AppDbT5 : CMySQLDatabase
+    class TestAppDatabase : CMySQLDatabase
     {
         public bool Convert;
         public int Steps;
 
-        public AppDbT5(CMyServer server, string name, int target, string shortName = "t5a", bool registerLogins = false)
+        public TestAppDatabase(CMyServer server, string name, int target, string shortName = "t5a", bool registerLogins = false)
             : base(server, name, eDatabaseTypes.UNKNOWN_DATABASE, target, "t5a_ini", "t5a_inf", shortName)
         {
             m_bRegisterLogins = registerLogins;
@@ -85,7 +85,7 @@ namespace CALROREX.Database.Tests
     }
 
     /// <summary>
-    /// Job 9: an NPK database created from the shipped RDD and opened by its descriptor.
+    /// An NPK database created from the shipped RDD and opened by its descriptor.
     /// </summary>
     public class AppDbCreateTests
     {
@@ -133,7 +133,7 @@ namespace CALROREX.Database.Tests
                 Assert.False(server.ExistDatabase("t5_cb"));
 
                 Assert.True(CMySQLDatabase.CreateDatabase(server, "t5_cb", "t5a", eEngineTypes.InnoDB, 1, "t5a_inf", (d, t, s, v) => true, (d, t, v) => true));
-                using (AppDbT5 db = new AppDbT5(server, "t5_cb", 1))
+                using (TestAppDatabase db = new TestAppDatabase(server, "t5_cb", 1))
                 {
                     Assert.True(db.Open());
                     Assert.True(db.GetTable("t5a_ini").SupportTransaction);
@@ -147,7 +147,7 @@ namespace CALROREX.Database.Tests
     }
 
     /// <summary>
-    /// Job 9: the RDD file, its revisions and statements, and the schema check against a database.
+    /// The RDD file, its revisions and statements, and the schema check against a database.
     /// </summary>
     public class AppDbRddTests
     {
@@ -193,14 +193,14 @@ namespace CALROREX.Database.Tests
             using (CMyServer server = AppDb.Server())
             {
                 AppDb.Create(server, "t5_rddmiss", 1);
-                using (AppDbT5 noFile = new AppDbT5(server, "t5_rddmiss", 1, "t5none"))
+                using (TestAppDatabase noFile = new TestAppDatabase(server, "t5_rddmiss", 1, "t5none"))
                 {
                     Assert.True(noFile.Open());
                     Assert.Contains("t5none_SQL.rdd", Assert.Throws<CMySQLException>(() => noFile.CreateTable("t5a_items", false, 1)).Message);
                     Assert.Throws<CMySQLException>(() => noFile.CheckDBAndRDD());
                 }
 
-                using (AppDbT5 db = new AppDbT5(server, "t5_rddmiss", 1))
+                using (TestAppDatabase db = new TestAppDatabase(server, "t5_rddmiss", 1))
                 {
                     Assert.True(db.Open());
                     Assert.Contains("Version 3", Assert.Throws<CMySQLException>(() => db.CreateTable("t5a_items", false, 3)).Message);
@@ -222,7 +222,7 @@ namespace CALROREX.Database.Tests
             using (CMyServer server = AppDb.Server())
             {
                 AppDb.Create(server, "t5_check", 2);
-                using (AppDbT5 db = new AppDbT5(server, "t5_check", 2))
+                using (TestAppDatabase db = new TestAppDatabase(server, "t5_check", 2))
                 {
                     Assert.True(db.Open());
                     db.CheckDBAndRDD();
@@ -248,7 +248,7 @@ namespace CALROREX.Database.Tests
     }
 
     /// <summary>
-    /// Job 9: the version check of Open, the conversion to the target version and CreateTable.
+    /// The version check of Open, the conversion to the target version and CreateTable.
     /// </summary>
     public class AppDbVersionTests
     {
@@ -258,7 +258,7 @@ namespace CALROREX.Database.Tests
             using (CMyServer server = AppDb.Server())
             {
                 AppDb.Create(server, "t5_ver", 1);
-                using (AppDbT5 newer = new AppDbT5(server, "t5_ver", 2))
+                using (TestAppDatabase newer = new TestAppDatabase(server, "t5_ver", 2))
                 {
                     Assert.False(newer.Open());
                     Assert.False(newer.IsOpen);
@@ -269,7 +269,7 @@ namespace CALROREX.Database.Tests
                     Assert.True(newer.CreateDatabase("t5_ver2"));
                 }
 
-                using (AppDbT5 older = new AppDbT5(server, "t5_ver2", 1))
+                using (TestAppDatabase older = new TestAppDatabase(server, "t5_ver2", 1))
                 {
                     Assert.True(older.Open());
                     Assert.Equal(2, older.GetCurrentVersion());
@@ -288,7 +288,7 @@ namespace CALROREX.Database.Tests
             using (CMyServer server = AppDb.Server())
             {
                 AppDb.Create(server, "t5_conv", 1);
-                using (AppDbT5 plain = new AppDbT5(server, "t5_conv", 2))
+                using (TestAppDatabase plain = new TestAppDatabase(server, "t5_conv", 2))
                 {
                     // Open refuses the old version, so the connection is opened as a plain database.
                     Assert.True(((CMyDatabase)plain).Open());
@@ -296,7 +296,7 @@ namespace CALROREX.Database.Tests
                     Assert.Throws<CMySQLException>(() => plain.UpdateDatabaseVersion());
                 }
 
-                using (AppDbT5 conv = new AppDbT5(server, "t5_conv", 2) { Convert = true })
+                using (TestAppDatabase conv = new TestAppDatabase(server, "t5_conv", 2) { Convert = true })
                 {
                     Assert.True(((CMyDatabase)conv).Open());
                     conv.ExecuteQuery("UPDATE t5a_inf SET MANDANT = 'M1'");
@@ -309,7 +309,7 @@ namespace CALROREX.Database.Tests
                     conv.CheckDBAndRDD();
                 }
 
-                using (AppDbT5 db = new AppDbT5(server, "t5_conv", 2))
+                using (TestAppDatabase db = new TestAppDatabase(server, "t5_conv", 2))
                 {
                     Assert.True(db.Open());
                     db.ExecuteQuery("INSERT INTO t5a_items (NR, NAME) VALUES (1, 'a')");
@@ -322,7 +322,7 @@ namespace CALROREX.Database.Tests
     }
 
     /// <summary>
-    /// Job 9: the INI tables of an application database.
+    /// The INI tables of an application database.
     /// </summary>
     public class AppDbIniTests
     {
@@ -332,7 +332,7 @@ namespace CALROREX.Database.Tests
             using (CMyServer server = AppDb.Server())
             {
                 AppDb.Create(server, "t5_ini", 1);
-                using (AppDbT5 db = new AppDbT5(server, "t5_ini", 1))
+                using (TestAppDatabase db = new TestAppDatabase(server, "t5_ini", 1))
                 {
                     Assert.True(db.Open());
                     CMyINITable global = db.GetIniTable();
@@ -374,7 +374,7 @@ namespace CALROREX.Database.Tests
     }
 
     /// <summary>
-    /// Job 9: the login registration a subclass switches on.
+    /// The login registration a subclass switches on.
     /// </summary>
     public class AppDbLoginTests
     {
@@ -385,15 +385,15 @@ namespace CALROREX.Database.Tests
             {
                 AppDb.Create(server, "t5_login", 1);
                 string sql = "SELECT VALUE FROM t5a_ini WHERE SECTION = 'LOGINS' AND ENTRY = '" + Environment.MachineName + ", calrorex'";
-                using (AppDbT5 plain = new AppDbT5(server, "t5_login", 1))
+                using (TestAppDatabase plain = new TestAppDatabase(server, "t5_login", 1))
                 {
                     Assert.True(plain.Open());
                     Assert.Null(AppDb.Query(plain, "SELECT VALUE FROM t5a_ini WHERE SECTION = 'LOGINS'"));
 
-                    AppDbT5 first = new AppDbT5(server, "t5_login", 1, registerLogins: true);
+                    TestAppDatabase first = new TestAppDatabase(server, "t5_login", 1, registerLogins: true);
                     Assert.True(first.Open());
                     Assert.StartsWith("1  ", AppDb.Query(plain, sql));
-                    using (AppDbT5 second = new AppDbT5(server, "t5_login", 1, registerLogins: true))
+                    using (TestAppDatabase second = new TestAppDatabase(server, "t5_login", 1, registerLogins: true))
                     {
                         Assert.True(second.Open());
                         Assert.StartsWith("2  ", AppDb.Query(plain, sql));

@@ -29,7 +29,7 @@ namespace CALROREX.Database.Tests
     }
 
     /// <summary>
-    /// Job 6: tables and databases.
+    /// Tables and databases.
     /// </summary>
     public class AdminTableTests
     {
@@ -233,7 +233,7 @@ namespace CALROREX.Database.Tests
     }
 
     /// <summary>
-    /// Job 7: integrity, repair and compress.
+    /// Integrity, repair and compress.
     /// </summary>
     public class AdminIntegrityTests
     {
@@ -330,7 +330,7 @@ namespace CALROREX.Database.Tests
     }
 
     /// <summary>
-    /// Job 8: CSV export.
+    /// CSV export.
     /// </summary>
     public class AdminDumpTests
     {

@@ -45,7 +45,7 @@ namespace CALROREX.Database.Tests
     }
 
     /// <summary>
-    /// Job 10: search text to WHERE clause.
+    /// Search text to WHERE clause.
     /// </summary>
     public class SearchParserTests
     {
@@ -282,7 +282,7 @@ namespace CALROREX.Database.Tests
     }
 
     /// <summary>
-    /// Job 11: MyDB's helpers, CDateTime and CTimer.
+    /// MyDB's helpers, CDateTime and CTimer.
     /// </summary>
     public class SearchHelperTests
     {

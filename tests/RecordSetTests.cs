@@ -39,7 +39,7 @@ namespace CALROREX.Database.Tests
     }
 
     /// <summary>
-    /// Job 3: reading record sets.
+    /// Reading record sets.
     /// </summary>
     public class RecordSetReadTests
     {
@@ -225,7 +225,7 @@ namespace CALROREX.Database.Tests
     }
 
     /// <summary>
-    /// Job 4: writing records.
+    /// Writing records.
     /// </summary>
     public class RecordSetWriteTests
     {
@@ -469,7 +469,7 @@ namespace CALROREX.Database.Tests
     }
 
     /// <summary>
-    /// Job 5: transactions and locks.
+    /// Transactions and locks.
     /// </summary>
     public class RecordSetTransactionTests
     {

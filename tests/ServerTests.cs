@@ -7,7 +7,7 @@ using Xunit;
 namespace CALROREX.Database.Tests
 {
     /// <summary>
-    /// Job 1: server settings from Server.ini.
+    /// Server settings from Server.ini.
     /// </summary>
     public class ServerSettingsTests
     {
@@ -117,7 +117,7 @@ namespace CALROREX.Database.Tests
     }
 
     /// <summary>
-    /// Job 2: connecting and asking the server.
+    /// Connecting and asking the server.
     /// </summary>
     public class ConnectionTests
     {
