@@ -195,6 +195,13 @@ namespace CALROREX.Database.Tests
                 foreach (CMyRec row in rs)
                     names.Add(row.GetFieldText("NAME"));
                 Assert.Equal(new[] { "Meier", "Müller", "Huber", "Moser" }, names);
+
+                // The list face holds the row numbers.
+                System.Collections.IList list = rs;
+                Assert.True(list.Contains(1));
+                Assert.Equal(2, list.IndexOf(2));
+                Assert.False(list.Contains(4));
+                Assert.Equal(-1, list.IndexOf(4));
             }
         }
 

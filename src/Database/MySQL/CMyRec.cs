@@ -1774,14 +1774,14 @@ using CALROREX.Database.DBDefs;
 
         public Boolean Contains(object value) {
             for(int i=0, iCount=this.Count; i<iCount; i++) {
-                if(this[i] == value) return true;
+                if(Object.Equals(this[i], value)) return true;
             }
             return false;
         }
 
         public int IndexOf(object value) {
             for(int i=0, iCount=this.Count; i<iCount; i++) {
-                if(this[i] == value) return i;
+                if(Object.Equals(this[i], value)) return i;
             }
             return -1;
         }
